@@ -1,6 +1,5 @@
 using br.ixvanor.produto.core.dominio.Core.Entidades;
 using br.ixvanor.produto.core.dominio.Core.Entidades.Interfaces;
-using br.ixvanor.produto.core.dominio.Core.Fabricas;
 using br.ixvanor.produto.core.dominio.Core.ObjetosValor;
 using br.ixvanor.produto.core.dominio.Core.Repositorios;
 using br.ixvanor.produto.core.dominio.Core.Servicos;
@@ -9,7 +8,6 @@ using br.ixvanor.produto.core.dominio.Produtos.Survey.Entidades.Interfaces;
 using br.ixvanor.produto.survey.dominio.DTO;
 using br.ixvanor.produto.survey.dominio.Entidades;
 using br.ixvanor.produto.survey.dominio.Exceptions;
-using br.ixvanor.produto.survey.dominio.Fabricas;
 using br.ixvanor.produto.survey.dominio.Repositorios;
 using br.ixvanor.produto.survey.dominio.Servicos;
 using System.Collections.Generic;

@@ -11,7 +11,6 @@ using br.ixvanor.produto.core.dominio.Produtos.Survey.Entidades.Interfaces;
 using br.ixvanor.produto.core.dominio.Produtos.Survey.ObjetosValor;
 using br.ixvanor.produto.core.eventos.Produtos.Survey;
 using br.ixvanor.produto.core.infra.Eventos;
-using br.ixvanor.produto.core.infra.Resource;
 using br.ixvanor.produto.core.infra.Search.Filter;
 using br.ixvanor.produto.lms.dominio.Repositorios;
 using br.ixvanor.produto.survey.dominio.DTO;

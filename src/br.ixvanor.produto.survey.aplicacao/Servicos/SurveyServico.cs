@@ -198,7 +198,7 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
             var palavraChaveNula = string.IsNullOrEmpty(palavraChave);
             var categoriasNula = !idsCategorias.Any();
 
-            var query = this._repositorioAvaliacaoPesquisa.ObterTodosOndeLazy(@_ => @_.Status == AvaliacaoPesquisaStatus.Liberada &&
+            var query = this._repositorioAvaliacaoPesquisa.ObterTodosOndeLazy(@_ => @_.Status == PublicacaoStatus.Publicado &&
                 @_.Etapas.Any() &&
                 @_.Etapas.All(q=> q.Questoes.Any()) &&
                 (palavraChaveNula || @_.Traducoes.Any(x => x.Titulo.InsensitiveLike(palavraChave)) ||

@@ -13,15 +13,10 @@ using br.ixvanor.produto.core.dominio.Produtos.LMS.ObjetosValor;
 using br.ixvanor.produto.core.dominio.Produtos.Survey.DTO;
 using br.ixvanor.produto.core.dominio.Produtos.Survey.Entidades.Interfaces;
 using br.ixvanor.produto.core.dominio.Produtos.Survey.ObjetosValor;
-using br.ixvanor.produto.core.dominio.ValueObjects;
-using br.ixvanor.produto.core.eventos.Produtos.Survey.ObrigarOuDesobrigarAvaliacao;
-using br.ixvanor.produto.core.eventos.Produtos.Survey.PermitirVisualizarResultadosEvolucao;
-using br.ixvanor.produto.core.infra.Serializacao;
 using br.ixvanor.produto.survey.dominio.DTO;
 using br.ixvanor.produto.survey.dominio.Entidades;
 using br.ixvanor.produto.survey.dominio.Repositorios;
 using br.ixvanor.produto.survey.dominio.Servicos;
-using br.ixvanor.produto.survey.dominio.ValueObjects;
 
 namespace br.ixvanor.produto.survey.aplicacao.Servicos
 {

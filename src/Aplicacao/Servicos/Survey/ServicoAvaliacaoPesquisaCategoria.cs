@@ -9,7 +9,6 @@ using br.ixvanor.produto.core.dominio.Core.ObjetosValor;
 using br.ixvanor.produto.core.dominio.Core.Repositorios;
 using br.ixvanor.produto.core.dominio.Core.Servicos;
 using br.ixvanor.produto.core.dominio.Produtos.Survey.Entidades.Interfaces;
-using br.ixvanor.produto.lms.dominio.Exceptions;
 using br.ixvanor.produto.survey.dominio.Entidades;
 using br.ixvanor.produto.survey.dominio.Repositorios;
 using br.ixvanor.produto.survey.dominio.Servicos;

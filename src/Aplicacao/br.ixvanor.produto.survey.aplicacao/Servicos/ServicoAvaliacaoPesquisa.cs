@@ -50,6 +50,15 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
             return ObterQuestoesCertificadas(filtros, avaliacao).ToList();
         }
 
+        private IEnumerable<IQuestao> ObterQuestoesCertificadas(FiltrosDaPesquisaDeQuestoesCertificadasDTO filtros, IAvaliacaoPesquisa avaliacao)
+        {
+            return avaliacao.Etapas.SelectMany(etapa => etapa.Questoes).Select(x => x.Questao).Distinct()
+                .Where(questao => (string.IsNullOrWhiteSpace(filtros.PalavraChave) || questao.Traducoes.Any(t => t.Questao.InsensitiveLike(filtros.PalavraChave)))
+                    && (!filtros.Tipos.Any() || filtros.Tipos.Contains(questao.Tipo))
+                    && (!filtros.IdsCategorias.Any() || questao.Categorias.Any(c => filtros.IdsCategorias.Contains(c.Id)))
+                    && (!filtros.IdsIndicadores.Any() || questao.Indicadores.Any(i => filtros.IdsIndicadores.Contains(i.Id))));
+        }
+
         public bool ExcluirAvaliacaoPesquisa(IAvaliacaoPesquisa avaliacaoPesquisa, int idUsuarioLogado)
         {
             if(AvaliacaoJaFoiRespondida(avaliacaoPesquisa))

@@ -1,26 +1,24 @@
-using Br.ixvaNor.Produto.Core.Dominio.Core.Entidades;
-using Br.ixvaNor.Produto.Core.Dominio.Core.Entidades.Interfaces;
-using Br.ixvaNor.Produto.Core.Dominio.Core.Entidades.Usuario;
-using Br.ixvaNor.Produto.Core.Dominio.Core.Extensions;
-using Br.ixvaNor.Produto.Core.Dominio.Core.Infra;
-using Br.ixvaNor.Produto.Core.Dominio.Core.ObjetosValor;
-using Br.ixvaNor.Produto.Core.Dominio.Core.Repositorios;
-using Br.ixvaNor.Produto.Core.Dominio.Core.Servicos;
-using Br.ixvaNor.Produto.Core.Dominio.Produtos.Survey.DTO;
-using Br.ixvaNor.Produto.Core.Dominio.Produtos.Survey.Entidades;
-using Br.ixvaNor.Produto.Core.Dominio.Produtos.Survey.Entidades.Interfaces;
-using Br.ixvaNor.Produto.Core.Dominio.Produtos.Survey.ObjetosValor;
-using Br.ixvaNor.Produto.Survey.Dominio.Entidades;
-using Br.ixvaNor.Produto.Survey.Dominio.Exceptions;
-using Br.ixvaNor.Produto.Survey.Dominio.Repositorios;
-using Br.ixvaNor.Produto.Survey.Dominio.Servicos;
+using br.ixvanor.produto.core.dominio.Core.Entidades;
+using br.ixvanor.produto.core.dominio.Core.Entidades.Interfaces;
+using br.ixvanor.produto.core.dominio.Core.Extensions;
+using br.ixvanor.produto.core.dominio.Core.Infra;
+using br.ixvanor.produto.core.dominio.Core.ObjetosValor;
+using br.ixvanor.produto.core.dominio.Core.Repositorios;
+using br.ixvanor.produto.core.dominio.Core.Servicos;
+using br.ixvanor.produto.core.dominio.Produtos.Survey.DTO;
+using br.ixvanor.produto.core.dominio.Produtos.Survey.Entidades.Interfaces;
+using br.ixvanor.produto.core.dominio.Produtos.Survey.ObjetosValor;
+using br.ixvanor.produto.survey.dominio.Entidades;
+using br.ixvanor.produto.survey.dominio.Exceptions;
+using br.ixvanor.produto.survey.dominio.Repositorios;
+using br.ixvanor.produto.survey.dominio.Servicos;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Web;
 
-namespace Br.ixvaNor.Produto.Survey.Aplicacao.Servicos
+namespace br.ixvanor.produto.survey.aplicacao.Servicos
 {
     public class ServicoQuestao : IServicoQuestao
     {

@@ -9,14 +9,11 @@ using br.ixvanor.produto.survey.dominio.Servicos;
 using br.ixvanor.produto.survey.dominio.Exceptions;
 using br.ixvanor.produto.survey.dominio.Entidades;
 using br.ixvanor.produto.core.dominio.Produtos.Survey.ObjetosValor;
-using br.ixvanor.produto.core.dominio.lms.Entidades;
-using br.ixvanor.produto.core.dominio.Produtos.Survey.Events;
 using br.ixvanor.produto.core.dominio.Core.Infra;
 using br.ixvanor.produto.core.dominio.Core.Entidades.Interfaces;
 using br.ixvanor.produto.survey.dominio.DTO;
 using br.ixvanor.produto.core.dominio.Produtos.Survey.DTO;
 using br.ixvanor.produto.core.dominio.Core.Extensions;
-using br.ixvanor.produto.core.dominio.Core.Exceptions;
 
 namespace br.ixvanor.produto.survey.aplicacao.Servicos
 {
@@ -56,7 +53,7 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
 
         public IEnumerable<IAvaliacaoPesquisa> ObterTodasAvaliacoesEPesquisasAtivas()
         {
-            return _repositorioAvaliacaoPesquisa.ObterTodosOndeLazy(x => x.Status == AvaliacaoPesquisaStatus.Ativa);
+            return _repositorioAvaliacaoPesquisa.ObterTodosOndeLazy(x => x.Status == PublicacaoStatus.Publicado);
         }
 
         public IEnumerable<IAvaliacaoPesquisaResposta> ObterTodasAsRespostasDeUmaAvaliacaoOuPesquisa(int idAvaliacaoPesquisa)

@@ -93,6 +93,17 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
                            resposta.Usuario.Id == idUsuario && resposta.Contexto.Tipo == AvaliacaoPesquisaContextoTipo.Quiz &&
                            resposta.Contexto.Id == idUsuario);
         }
+        private bool ExisteMaisQuestoesDeQuizParaOUsuario(int idUsuario, IEnumerable<int> idsPublicosAlvo)
+        {
+            var idsPublicos = (idsPublicosAlvo ?? _repositorioPublicoAlvo.ObterTodosOnde(x => x.Usuarios.Any(u => u.Id == idUsuario)).Select(x => x.Id)).ToList();
+            var idsQuizzes = _repositorioConfiguracoesHome.ObterTodosOnde(x => x.PublicoAlvo == null || idsPublicos.Contains(x.PublicoAlvo.Id)).SelectMany(x => x.IdsQuizzes).ToList();
+            var questoesRespondidas = ObterRespostasDeQuizDoUsuario(idUsuario).ToList()
+                .SelectMany(resposta => resposta.RespostasDasEtapas.Cast<AvaliacaoPesquisaEtapaResposta>().SelectMany(etapa => etapa.Respostas), (resposta, r) => new { IdQuiz = resposta.AvaliacaoPesquisa.Id, IdQuestao = r.Questao.Id }).ToList();
+
+            return _repositorioAvaliacaoPesquisa.ObterTodosOnde(x => idsQuizzes.Contains(x.Id) && x.Status == PublicacaoStatus.Publicado)
+                .Any(quiz => quiz.Etapas.SelectMany(etapa => etapa.Questoes).Any(q => !questoesRespondidas.Any(r => r.IdQuiz == quiz.Id && r.IdQuestao == q.Questao.Id)));
+        }
+
         private AvaliacaoPesquisaResposta IniciarRespostaDoQuiz(int idQuiz, int idUsuario)
         {
             var quiz = _repositorioAvaliacaoPesquisa.ObterPorId(idQuiz);
