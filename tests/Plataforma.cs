@@ -1,7 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Threading;
+using System.Web;
+using System.Web.Hosting;
+using br.ixvanor.produto.core.eventos;
 using br.ixvanor.produto.core.dominio.Core.Entidades;
 using br.ixvanor.produto.core.dominio.Core.Infra;
 using br.ixvanor.produto.core.dominio.Core.Repositorios;
@@ -9,6 +14,7 @@ using br.ixvanor.produto.plataforma;
 using br.ixvanor.produto.plataforma.Dados;
 using br.ixvanor.produto.survey.aplicacao.Installers;
 using br.ixvanor.produto.survey.infra.Installers;
+using Castle.MicroKernel.Registration;
 using Castle.Windsor;
 using Xunit;
 
@@ -26,6 +32,7 @@ namespace br.ixvanor.produto.survey.Testes
             Configuracoes.DiretorioBlobAzure = Path.Combine(Pasta, "blob");
             Container = new WindsorContainer();
             Container.Install(new InstaladorPlataforma(), new InfraSurveyInstaller(), new AplicacaoSurveyInstaller());
+            Container.Register(Component.For<Plataforma>().Instance(this), Component.For(typeof(IEnderecadorDeEvento<>)).ImplementedBy(typeof(RegistradorDeEventos<>)));
             Banco = Container.Resolve<BancoDeDados>();
             Portugues = Adicionar(new Idioma { Sigla = "pt-BR", Nome = "Português" });
             Ingles = Adicionar(new Idioma { Sigla = "en-US", Nome = "English" });
@@ -39,7 +46,28 @@ namespace br.ixvanor.produto.survey.Testes
         public Idioma Ingles { get; }
         public Usuario Usuario { get; }
 
+        public List<object> Eventos { get; } = new List<object>();
+
+        public IEnumerable<T> EventosDo<T>() => Eventos.OfType<T>();
+
         public T Resolver<T>() => Container.Resolve<T>();
+
+        public string CriarArquivoTemporario(string nome)
+        {
+            var caminho = Path.Combine(Configuracoes.DiretorioFisicoDaAplicacao, "Uploads", "Temp", "Survey", nome);
+            Directory.CreateDirectory(Path.GetDirectoryName(caminho));
+            File.WriteAllText(caminho, nome);
+            return "~/Uploads/Temp/Survey/" + nome;
+        }
+
+        public string CaminhoFisico(string caminhoVirtual) => Path.Combine(Configuracoes.DiretorioFisicoDaAplicacao, caminhoVirtual.TrimStart('~', '/'));
+
+        public void IniciarRequisicaoWeb()
+        {
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            AppDomain.CurrentDomain.SetData(".appPath", Configuracoes.DiretorioFisicoDaAplicacao);
+            HttpContext.Current = new HttpContext(new RequisicaoWeb(this));
+        }
 
         public T Adicionar<T>(T entidade)
         {
@@ -50,8 +78,33 @@ namespace br.ixvanor.produto.survey.Testes
 
         public void Dispose()
         {
+            HttpContext.Current = null;
             Container.Dispose();
             if (Directory.Exists(Pasta)) Directory.Delete(Pasta, true);
         }
+    }
+
+    public class RegistradorDeEventos<T> : IEnderecadorDeEvento<T>
+    {
+        private readonly Plataforma _plataforma;
+
+        public RegistradorDeEventos(Plataforma plataforma)
+        {
+            _plataforma = plataforma;
+        }
+
+        public void Enderecar(T evento) => _plataforma.Eventos.Add(evento);
+    }
+
+    public class RequisicaoWeb : SimpleWorkerRequest
+    {
+        private readonly Plataforma _plataforma;
+
+        public RequisicaoWeb(Plataforma plataforma) : base("/", Configuracoes.DiretorioFisicoDaAplicacao, "default.aspx", "", new StringWriter())
+        {
+            _plataforma = plataforma;
+        }
+
+        public override string MapPath(string path) => _plataforma.CaminhoFisico(path);
     }
 }
