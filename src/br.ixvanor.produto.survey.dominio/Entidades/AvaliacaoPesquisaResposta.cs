@@ -71,7 +71,7 @@ namespace br.ixvanor.produto.survey.dominio.Entidades
 
         public void EncerrarEtapaAtual()
         {
-            var etapaAtual = (AvaliacaoPesquisaEtapaResposta)EtapaAtual ?? throw new EtapaAtualNaoEncontradaException();
+            if (!(EtapaAtual is AvaliacaoPesquisaEtapaResposta etapaAtual)) return;
             etapaAtual.Encerrar();
 
             if (AvaliacaoPesquisa.Etapas.All(etapa => _respostasDasEtapas.Any(x => x.Etapa == etapa && x.Encerrada)))

@@ -89,7 +89,7 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
 
         public void IniciarAvaliacaoPesquisa(int idAvaliacaoPesquisa, int idContexto, AvaliacaoPesquisaContextoTipo contextoTipo, int? contextoRodada, int? idMatricula, int idUsuario, int? idLiderado, bool manterStatusAIniciar = false, DateTime? dataLiberacao=null, bool persistirDados = true, bool visaoAdmin = false)
         {
-            var ehCursoPresencialOuAulaPresencial = contextoTipo == AvaliacaoPesquisaContextoTipo.Curso || contextoTipo == AvaliacaoPesquisaContextoTipo.AulaPresencial;
+            var ehCursoPresencialOuAulaPresencial = contextoTipo == AvaliacaoPesquisaContextoTipo.CursoPresencial || contextoTipo == AvaliacaoPesquisaContextoTipo.AulaPresencial;
             var avaliacaoOuPesquisa = ObterAvaliacaoOuPesquisaSemImagemPeloId(idAvaliacaoPesquisa);
             var usuario = _servicoUsuario.ObterPorId(idUsuario);
 
