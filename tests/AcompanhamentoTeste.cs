@@ -1,17 +1,3 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
-using br.ixvanor.produto.core.dominio.Core.Entidades;
-using br.ixvanor.produto.core.dominio.Produtos.LMS.ObjetosValor;
-using br.ixvanor.produto.core.dominio.Produtos.Survey.DTO;
-using br.ixvanor.produto.core.dominio.Produtos.Survey.ObjetosValor;
-using br.ixvanor.produto.core.dominio.Produtos.Survey.Servicos.Interfaces;
-using br.ixvanor.produto.core.eventos.Produtos.Survey;
-using br.ixvanor.produto.survey.dominio.Entidades;
-using br.ixvanor.produto.survey.dominio.Servicos;
-using Xunit;
-using Ctx = br.ixvanor.produto.core.dominio.Produtos.Survey.ObjetosValor.AvaliacaoPesquisaContextoTipo;
-
 namespace br.ixvanor.produto.survey.Testes
 {
     public class AcompanhamentoTeste
@@ -53,7 +39,7 @@ namespace br.ixvanor.produto.survey.Testes
                 var avaliacao = AvaliacoesTeste.NovaAvaliacaoComEtapa(plataforma, AvaliacaoPesquisaTipo.Avaliacao, 3);
                 var etapa = avaliacao.Etapas.Single();
                 var questao = etapa.Questoes.Single().Questao;
-                servico.CriarNovaQuestao(new survey.dominio.DTO.AvaliacaoPesquisaEtapaDTO { IdAvaliacaoPesquisa = avaliacao.Id, IdEtapa = etapa.Id, Questoes = { new survey.dominio.DTO.QuestaoDaEtapaDTO { IdQuestao = questao.Id, NotaMaxima = 10 } } }, 7);
+                servico.CriarNovaQuestao(new AvaliacaoPesquisaEtapaDTO { IdAvaliacaoPesquisa = avaliacao.Id, IdEtapa = etapa.Id, Questoes = { new QuestaoDaEtapaDTO { IdQuestao = questao.Id, NotaMaxima = 10 } } }, 7);
                 var vinculo = RespostasTeste.CursoComAluno(plataforma, avaliacao, out _);
                 var curso = RespostasTeste.Iniciar(plataforma, avaliacao, Ctx.Curso, vinculo.Id, 1);
                 var trilha = RespostasTeste.Iniciar(plataforma, avaliacao, Ctx.Trilha, 8);
@@ -94,7 +80,7 @@ namespace br.ixvanor.produto.survey.Testes
                 Assert.Equal(vinculo.Curso.Id, eventos[1].Acoes.Single().idCursoContexto);
 
                 var outra = AvaliacoesTeste.NovaAvaliacaoComEtapa(plataforma);
-                vinculo.Curso.AvaliacoesPesquisas.Add(plataforma.Adicionar(new lms.dominio.Entidades.CursoAvaliacaoPesquisa { Curso = vinculo.Curso, IdAvaliacaoPesquisa = outra.Id }));
+                vinculo.Curso.AvaliacoesPesquisas.Add(plataforma.Adicionar(new CursoAvaliacaoPesquisa { Curso = vinculo.Curso, IdAvaliacaoPesquisa = outra.Id }));
                 var idContexto = vinculo.Curso.AvaliacoesPesquisas.Last().Id;
                 plataforma.Resolver<IServicoSurvey>().DispensarAlunoDaAvaliacaoOnline(outra.Id, idContexto, vinculo.Curso.Id, aluno.Id, 7);
                 var dispensada = servico.ObterTodasAsRespostasDeUmaAvaliacaoOuPesquisa(outra.Id).Single();
@@ -130,7 +116,7 @@ namespace br.ixvanor.produto.survey.Testes
                 Assert.Empty(servico.ObterTodasAsRespostasDeUmaAvaliacaoOuPesquisa(avaliacao.Id));
 
                 var emAndamento = RespostasTeste.Iniciar(plataforma, avaliacao);
-                servico.CriarNovaQuestao(new survey.dominio.DTO.AvaliacaoPesquisaEtapaDTO { IdAvaliacaoPesquisa = avaliacao.Id }, 7);
+                servico.CriarNovaQuestao(new AvaliacaoPesquisaEtapaDTO { IdAvaliacaoPesquisa = avaliacao.Id }, 7);
                 avaliacao.RemoverEtapa(avaliacao.Etapas.First().Id);
                 servico.RecriarVinculosEtapasRespostaDaAvaliacaoPesquisaResposta(avaliacao.Id);
                 Assert.Same(avaliacao.Etapas.Single(), emAndamento.EtapaAtual.Etapa);

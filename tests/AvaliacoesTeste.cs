@@ -1,20 +1,3 @@
-using System.Collections.Generic;
-using System.IO;
-using System.Linq;
-using br.ixvanor.produto.core.dominio.Core.DTO;
-using br.ixvanor.produto.core.dominio.Core.Entidades;
-using br.ixvanor.produto.core.dominio.Core.Infra;
-using br.ixvanor.produto.core.dominio.Core.ObjetosValor;
-using br.ixvanor.produto.core.dominio.Produtos.Survey.Entidades.Interfaces;
-using br.ixvanor.produto.core.dominio.Produtos.Survey.ObjetosValor;
-using br.ixvanor.produto.core.eventos.Produtos.Survey;
-using br.ixvanor.produto.plataforma.Servicos;
-using br.ixvanor.produto.survey.dominio.DTO;
-using br.ixvanor.produto.survey.dominio.Entidades;
-using br.ixvanor.produto.survey.dominio.Exceptions;
-using br.ixvanor.produto.survey.dominio.Servicos;
-using Xunit;
-
 namespace br.ixvanor.produto.survey.Testes
 {
     public class AvaliacoesTeste

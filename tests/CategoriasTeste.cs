@@ -1,15 +1,3 @@
-using System.Collections.Generic;
-using System.Linq;
-using br.ixvanor.produto.core.dominio.Core.DTO;
-using br.ixvanor.produto.core.dominio.Core.Excecoes;
-using br.ixvanor.produto.core.dominio.Core.ObjetosValor;
-using br.ixvanor.produto.core.dominio.Produtos.Survey.Entidades.Interfaces;
-using br.ixvanor.produto.core.dominio.Produtos.Survey.ObjetosValor;
-using br.ixvanor.produto.plataforma.Servicos;
-using br.ixvanor.produto.survey.dominio.Entidades;
-using br.ixvanor.produto.survey.dominio.Servicos;
-using Xunit;
-
 namespace br.ixvanor.produto.survey.Testes
 {
     public class CategoriasTeste

@@ -1,13 +1,3 @@
-using System.Collections.Generic;
-using System.Linq;
-using br.ixvanor.produto.core.dominio.Core.Entidades;
-using br.ixvanor.produto.core.dominio.Produtos.Survey.ObjetosValor;
-using br.ixvanor.produto.survey.dominio.DTO;
-using br.ixvanor.produto.survey.dominio.Entidades;
-using br.ixvanor.produto.survey.dominio.Exceptions;
-using br.ixvanor.produto.survey.dominio.Servicos;
-using Xunit;
-
 namespace br.ixvanor.produto.survey.Testes
 {
     public class EtapasTeste

@@ -1,23 +1,3 @@
-using System;
-using System.Collections.Generic;
-using System.Globalization;
-using System.IO;
-using System.Linq;
-using System.Threading;
-using System.Web;
-using System.Web.Hosting;
-using br.ixvanor.produto.core.eventos;
-using br.ixvanor.produto.core.dominio.Core.Entidades;
-using br.ixvanor.produto.core.dominio.Core.Infra;
-using br.ixvanor.produto.core.dominio.Core.Repositorios;
-using br.ixvanor.produto.plataforma;
-using br.ixvanor.produto.plataforma.Dados;
-using br.ixvanor.produto.survey.aplicacao.Installers;
-using br.ixvanor.produto.survey.infra.Installers;
-using Castle.MicroKernel.Registration;
-using Castle.Windsor;
-using Xunit;
-
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace br.ixvanor.produto.survey.Testes

@@ -1,9 +1,3 @@
-using System;
-using br.ixvanor.produto.core.dominio.Core.Servicos;
-using br.ixvanor.produto.core.dominio.Produtos.Survey.Servicos.Interfaces;
-using br.ixvanor.produto.survey.dominio.Servicos;
-using Xunit;
-
 namespace br.ixvanor.produto.survey.Testes
 {
     public class PlataformaCarregaOModuloTeste

@@ -1,24 +1,3 @@
-using System;
-using System.Collections.Generic;
-using System.IO;
-using System.Linq;
-using br.ixvanor.produto.core.dominio.Core.Entidades;
-using br.ixvanor.produto.core.dominio.Core.Infra;
-using br.ixvanor.produto.core.dominio.Core.ObjetosValor;
-using br.ixvanor.produto.core.dominio.Produtos.LMS.Entidades;
-using br.ixvanor.produto.core.dominio.Produtos.LMS.ObjetosValor;
-using br.ixvanor.produto.core.dominio.Produtos.Survey.DTO;
-using br.ixvanor.produto.core.dominio.Produtos.Survey.Entidades.Enumerators;
-using br.ixvanor.produto.core.dominio.Produtos.Survey.Entidades.Interfaces;
-using br.ixvanor.produto.core.dominio.Produtos.Survey.ObjetosValor;
-using br.ixvanor.produto.core.dominio.Produtos.Survey.Servicos.Interfaces;
-using br.ixvanor.produto.core.eventos.Produtos.Survey;
-using br.ixvanor.produto.lms.dominio.Entidades;
-using br.ixvanor.produto.survey.dominio.Entidades;
-using br.ixvanor.produto.survey.dominio.Exceptions;
-using br.ixvanor.produto.survey.dominio.Servicos;
-using Xunit;
-
 namespace br.ixvanor.produto.survey.Testes
 {
     public class RespostasTeste
@@ -173,9 +152,9 @@ namespace br.ixvanor.produto.survey.Testes
             {
                 var servico = plataforma.Resolver<IServicoAvaliacaoPesquisa>();
                 var avaliacao = AvaliacoesTeste.NovaAvaliacaoComEtapa(plataforma, AvaliacaoPesquisaTipo.Avaliacao, 1, 1);
-                servico.CriarNovaQuestao(new br.ixvanor.produto.survey.dominio.DTO.AvaliacaoPesquisaEtapaDTO { IdAvaliacaoPesquisa = avaliacao.Id, Questoes = { new br.ixvanor.produto.survey.dominio.DTO.QuestaoDaEtapaDTO { IdQuestao = avaliacao.Etapas.First().Questoes.First().Questao.Id } } }, 7);
+                servico.CriarNovaQuestao(new AvaliacaoPesquisaEtapaDTO { IdAvaliacaoPesquisa = avaliacao.Id, Questoes = { new QuestaoDaEtapaDTO { IdQuestao = avaliacao.Etapas.First().Questoes.First().Questao.Id } } }, 7);
                 var etapa = avaliacao.Etapas.First();
-                var dto = new br.ixvanor.produto.survey.dominio.DTO.AvaliacaoPesquisaEtapaDTO { IdAvaliacaoPesquisa = avaliacao.Id, IdEtapa = etapa.Id, NotaDeCorte = 70, Questoes = etapa.Questoes.Select((x, i) => new br.ixvanor.produto.survey.dominio.DTO.QuestaoDaEtapaDTO { IdQuestao = x.Questao.Id, Peso = i == 0 ? 3 : 1 }).ToList() };
+                var dto = new AvaliacaoPesquisaEtapaDTO { IdAvaliacaoPesquisa = avaliacao.Id, IdEtapa = etapa.Id, NotaDeCorte = 70, Questoes = etapa.Questoes.Select((x, i) => new QuestaoDaEtapaDTO { IdQuestao = x.Questao.Id, Peso = i == 0 ? 3 : 1 }).ToList() };
                 servico.CriarNovaQuestao(dto, 7);
                 var resposta = Iniciar(plataforma, avaliacao, AvaliacaoPesquisaContextoTipo.Matriz, 3);
                 var questoes = etapa.Questoes.Select(x => x.Questao).ToList();
@@ -201,7 +180,7 @@ namespace br.ixvanor.produto.survey.Testes
             {
                 var servico = plataforma.Resolver<IServicoAvaliacaoPesquisa>();
                 var anonima = AvaliacoesTeste.NovaAvaliacaoComEtapa(plataforma, AvaliacaoPesquisaTipo.Anonima, 1, 3, 8);
-                servico.CriarNovaQuestao(new br.ixvanor.produto.survey.dominio.DTO.AvaliacaoPesquisaEtapaDTO { IdAvaliacaoPesquisa = anonima.Id, Questoes = { new br.ixvanor.produto.survey.dominio.DTO.QuestaoDaEtapaDTO { IdQuestao = plataforma.Resolver<IServicoQuestao>().Adicionar(QuestoesTeste.NovaQuestao(plataforma, 5), 7).Id } } }, 7);
+                servico.CriarNovaQuestao(new AvaliacaoPesquisaEtapaDTO { IdAvaliacaoPesquisa = anonima.Id, Questoes = { new QuestaoDaEtapaDTO { IdQuestao = plataforma.Resolver<IServicoQuestao>().Adicionar(QuestoesTeste.NovaQuestao(plataforma, 5), 7).Id } } }, 7);
                 var q = anonima.Etapas.SelectMany(x => x.Questoes).Select(x => x.Questao).ToList();
                 var vinculo = CursoComAluno(plataforma, anonima, out _);
                 var respostas = new List<RespostaPesquisaAnonimaDTO>
