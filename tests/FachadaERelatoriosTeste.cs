@@ -43,6 +43,10 @@ namespace br.ixvanor.produto.survey.Testes
                 Assert.Equal(nps.Id, fachada.ObterRespostaDeUmaAvaliacaoOuPesquisa(resposta.Id).AvaliacaoPesquisa.Id);
                 Assert.Equal(AvaliacaoPesquisaRespostaStatus.Finalizada, fachada.ObterStatusRespostaUsuario(plataforma.Usuario.Id, nps.Id, vinculo.Id, Ctx.Curso));
                 Assert.Equal(3, fachada.ObterTodasAvaliacoesEPesquisas().Count());
+                Assert.Equal(new[] { 3, 3, 2, 0 }, new[] { fachada.ObterTodasAvaliacoesEPesquisasLazy().Count(), fachada.ObterTodasAvaliacoesEPesquisasAtivas().Count(), fachada.ObterAvaliacoesEPesquisasPelosIds(new[] { nps.Id, avaliacao.Id }).Count(), fachada.ObterCategoriasDeAvaliacoesEPesquisas().Count() });
+                Assert.Equal(nps.Id, fachada.ObterAvaliacaoOuPesquisaPeloId(nps.Id).Id);
+                Assert.Equal(100m, fachada.ObterNotaRespostaUsuario(plataforma.Usuario.Id, nps.Id, vinculo.Id, Ctx.Curso));
+                Assert.Single(fachada.ObterRepostasPelosIdsDasAvaliacoesEPesquisas(new[] { nps.Id }, plataforma.Usuario.Id).Intersect(fachada.ObterRepostasPelosIdsDasAvaliacoesEPesquisas(new[] { nps.Id })));
                 Assert.Single(fachada.ObterRepostasPelosIdsDasAvaliacoesEPesquisasLazy(new[] { nps.Id }));
                 fachada.ExcluirAvaliacaoPesquisaResposta(resposta.Id);
                 Assert.Empty(fachada.ObterTodasRespostasLazy());

@@ -25,7 +25,6 @@ namespace br.ixvanor.produto.core.dominio.Core.ObjetosValor
 
         public int Total { get; }
         public int Concluido { get; }
-        public decimal Percentual => Total == 0 ? 0m : Math.Round(100m * Concluido / Total, 2);
     }
 }
 
@@ -34,24 +33,18 @@ namespace br.ixvanor.produto.core.dominio.Core.DTO
     public interface IPagina<T>
     {
         IEnumerable<T> Itens { get; }
-        int PaginaAtual { get; }
-        int RegistrosPorPagina { get; }
         int TotalDeRegistros { get; }
     }
 
     public class Pagina<T> : IPagina<T>
     {
-        public Pagina(IEnumerable<T> itens, int paginaAtual, int registrosPorPagina, int totalDeRegistros)
+        public Pagina(IEnumerable<T> itens, int totalDeRegistros)
         {
             Itens = itens.ToList();
-            PaginaAtual = paginaAtual;
-            RegistrosPorPagina = registrosPorPagina;
             TotalDeRegistros = totalDeRegistros;
         }
 
         public IEnumerable<T> Itens { get; }
-        public int PaginaAtual { get; }
-        public int RegistrosPorPagina { get; }
         public int TotalDeRegistros { get; }
     }
 

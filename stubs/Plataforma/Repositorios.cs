@@ -25,7 +25,7 @@ namespace br.ixvanor.produto.plataforma.Repositorios
                     && (filtros.Departamentos == null || !filtros.Departamentos.Any() || (x.Posicao?.Departamento != null && filtros.Departamentos.Contains(x.Posicao.Departamento.Id))))
                 .OrderBy(x => x.Nome).ToList();
             var pagina = usuarios.Skip((filtros.PaginaAtual - 1) * filtros.RegistrosPorPagina).Take(filtros.RegistrosPorPagina);
-            return new Pagina<IUsuario>(pagina, filtros.PaginaAtual, filtros.RegistrosPorPagina, usuarios.Count);
+            return new Pagina<IUsuario>(pagina, usuarios.Count);
         }
     }
 
