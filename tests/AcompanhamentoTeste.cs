@@ -44,14 +44,13 @@ namespace br.ixvanor.produto.survey.Testes
                 var curso = RespostasTeste.Iniciar(plataforma, avaliacao, Ctx.Curso, vinculo.Id, 1);
                 var trilha = RespostasTeste.Iniciar(plataforma, avaliacao, Ctx.Trilha, 8);
                 servico.EncerrarEtapaAtual(curso.Id);
-                servico.EncerrarEtapaAtual(trilha.Id);
 
                 Assert.True(servico.PossuiCorrecaoPendente(avaliacao.Id));
                 Assert.True(servico.ExistemAvaliacoesPendentesDeCorrecao(etapa.Id));
                 Assert.Null(curso.Nota);
                 servico.PreencherDetalhamentoNotaAvaliacaoPesquisaEtapa(curso.Id, curso.EtapaAnterior.Id, 7, questao.Id, 10, 8);
                 servico.CorrecaoAvaliacao(avaliacao.Id, curso.EtapaAnterior.Id, vinculo.Curso.Id, plataforma.Usuario.Id, 80, 1);
-                servico.CorrecaoAvaliacao(avaliacao.Id, trilha.EtapaAnterior.Id, trilha.Id, plataforma.Usuario.Id, 60);
+                servico.CorrecaoAvaliacao(avaliacao.Id, trilha.EtapaAtual.Id, trilha.Id, plataforma.Usuario.Id, 60);
 
                 Assert.Equal((80m, 60m), (curso.Nota, trilha.Nota));
                 Assert.False(servico.PossuiCorrecaoPendente(avaliacao.Id));

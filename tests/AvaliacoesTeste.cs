@@ -8,7 +8,7 @@ namespace br.ixvanor.produto.survey.Testes
             var avaliacao = servico.Adicionar(new AvaliacaoPesquisaDTO { Titulo = "Segurança", IdIdioma = plataforma.Portugues.Id, Tipo = tipo }, 7);
             var questoes = plataforma.Resolver<IServicoQuestao>();
             var etapa = new AvaliacaoPesquisaEtapaDTO { IdAvaliacaoPesquisa = avaliacao.Id, Traducoes = { new KeyValuePair<int, string>(plataforma.Portugues.Id, "Etapa 1") }, NotaDeCorte = 70 };
-            foreach (var questao in idsTiposDeQuestao.DefaultIfEmpty(1).Select(idTipo => questoes.Adicionar(QuestoesTeste.NovaQuestao(plataforma, idTipo), 7)))
+            foreach (var questao in idsTiposDeQuestao.DefaultIfEmpty(1).Select(idTipo => questoes.Adicionar(QuestoesTeste.NovaQuestao(plataforma, idTipo, genero: tipo == AvaliacaoPesquisaTipo.NPS ? GeneroQuestao.Aberta : GeneroQuestao.FechadaObjetiva), 7)))
                 etapa.Questoes.Add(new QuestaoDaEtapaDTO { IdQuestao = questao.Id, Quesitos = questao.MatrizInstrutor?.Quesitos.Select(x => new QuestaoQuesitoDTO { Id = x.Quesito.Id }).ToList() });
             servico.CriarNovaQuestao(etapa, 7);
             return servico.ObterAvaliacaoOuPesquisaSemImagemPeloId(avaliacao.Id);

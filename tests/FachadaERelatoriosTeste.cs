@@ -22,8 +22,8 @@ namespace br.ixvanor.produto.survey.Testes
                 var avaliacao = AvaliacoesTeste.NovaAvaliacaoComEtapa(plataforma);
                 var nps = AvaliacoesTeste.NovaAvaliacaoComEtapa(plataforma, AvaliacaoPesquisaTipo.NPS);
                 plataforma.Resolver<IServicoAvaliacaoPesquisa>().Adicionar(new AvaliacaoPesquisaDTO { Titulo = "Sem etapas", IdIdioma = plataforma.Portugues.Id }, 7);
-                var vinculo = RespostasTeste.CursoComAluno(plataforma, nps, out _);
-                var resposta = Responder(plataforma, nps, Ctx.Curso, vinculo.Id);
+                var vinculo = RespostasTeste.CursoComAluno(plataforma, nps, out var aluno);
+                var resposta = Responder(plataforma, nps, Ctx.Curso, vinculo.Id, nps.Etapas.Single().Questoes.Single().Questao.MultiplaEscolha.Alternativas.Last().Id);
                 var questao = avaliacao.Etapas.Single().Questoes.Single().Questao;
 
                 Assert.Equal(new[] { nps.Id, avaliacao.Id }, fachada.ObterAvaliacoesAtivasComQuestoesComFiltroEPaginacao("", new List<int>(), 1, 10, out var total).Select(x => x.Id));
@@ -38,19 +38,21 @@ namespace br.ixvanor.produto.survey.Testes
                 Assert.False(fachada.AvaliacaoPesquisaVinculadaNoCursoPossuiResposta(nps.Id, new List<int> { vinculo.Id }, CursoAvaliacaoPesquisaRealizacaoTipo.DuranteOCurso));
                 var detalhes = fachada.ObterDetalhes(plataforma.Usuario.Id, new[] { avaliacao.Id, nps.Id }, Ctx.Curso).ToList();
                 Assert.Equal(("AIniciar", TipoInformacaoConteudo.AvaliacaoDesempenho, null), (detalhes[0].Status, detalhes[0].Tipo, detalhes[0].MediaNotas));
-                Assert.Equal((AvaliacaoPesquisaRespostaStatus.Finalizada, 100m, 100m, vinculo.Id), ((AvaliacaoPesquisaRespostaStatus)Enum.Parse(typeof(AvaliacaoPesquisaRespostaStatus), detalhes[1].Status), detalhes[1].Progresso, detalhes[1].MediaNotas, detalhes[1].IdContexto));
+                Assert.Equal((AvaliacaoPesquisaRespostaStatus.Finalizada, 100m, 90m, vinculo.Id), ((AvaliacaoPesquisaRespostaStatus)Enum.Parse(typeof(AvaliacaoPesquisaRespostaStatus), detalhes[1].Status), detalhes[1].Progresso, detalhes[1].MediaNotas, detalhes[1].IdContexto));
                 Assert.Equal(Configuracoes.ImagemPadraoDeAvaliacao, fachada.ObterUrlDaImagemPadrao());
                 Assert.Equal(nps.Id, fachada.ObterRespostaDeUmaAvaliacaoOuPesquisa(resposta.Id).AvaliacaoPesquisa.Id);
                 Assert.Equal(AvaliacaoPesquisaRespostaStatus.Finalizada, fachada.ObterStatusRespostaUsuario(plataforma.Usuario.Id, nps.Id, vinculo.Id, Ctx.Curso));
                 Assert.Equal(3, fachada.ObterTodasAvaliacoesEPesquisas().Count());
                 Assert.Equal(new[] { 3, 3, 2, 0 }, new[] { fachada.ObterTodasAvaliacoesEPesquisasLazy().Count(), fachada.ObterTodasAvaliacoesEPesquisasAtivas().Count(), fachada.ObterAvaliacoesEPesquisasPelosIds(new[] { nps.Id, avaliacao.Id }).Count(), fachada.ObterCategoriasDeAvaliacoesEPesquisas().Count() });
                 Assert.Equal(nps.Id, fachada.ObterAvaliacaoOuPesquisaPeloId(nps.Id).Id);
-                Assert.Equal(100m, fachada.ObterNotaRespostaUsuario(plataforma.Usuario.Id, nps.Id, vinculo.Id, Ctx.Curso));
+                Assert.Equal(90m, fachada.ObterNotaRespostaUsuario(plataforma.Usuario.Id, nps.Id, vinculo.Id, Ctx.Curso));
                 Assert.Single(fachada.ObterRepostasPelosIdsDasAvaliacoesEPesquisas(new[] { nps.Id }, plataforma.Usuario.Id).Intersect(fachada.ObterRepostasPelosIdsDasAvaliacoesEPesquisas(new[] { nps.Id })));
                 Assert.Single(fachada.ObterRepostasPelosIdsDasAvaliacoesEPesquisasLazy(new[] { nps.Id }));
                 fachada.ExcluirAvaliacaoPesquisaResposta(resposta.Id);
                 Assert.Empty(fachada.ObterTodasRespostasLazy());
                 Assert.Empty(fachada.ObterTodasAvaliacoesConsolidadasLazy());
+                RespostasTeste.Iniciar(plataforma, nps, Ctx.CursoPresencial, vinculo.Id, idMatricula: aluno.MatriculasCursoPresencial.Single().Id);
+                Assert.True(fachada.AvaliacaoPesquisaVinculadaNoCursoPossuiResposta(nps.Id, new List<int> { vinculo.Id }, CursoAvaliacaoPesquisaRealizacaoTipo.DepoisDaConclusaoDoCurso));
             }
         }
 

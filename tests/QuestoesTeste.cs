@@ -2,17 +2,17 @@ namespace br.ixvanor.produto.survey.Testes
 {
     public class QuestoesTeste
     {
-        public static QuestaoDTO NovaQuestao(Plataforma plataforma, int idTipo, string texto = "Questão")
+        public static QuestaoDTO NovaQuestao(Plataforma plataforma, int idTipo, string texto = "Questão", GeneroQuestao genero = GeneroQuestao.FechadaObjetiva)
         {
             var colunas = new[] { Guid.NewGuid(), Guid.NewGuid() };
             return new QuestaoDTO
             {
                 IdTipo = idTipo,
                 Texto = texto,
-                Genero = GeneroQuestao.FechadaObjetiva,
+                Genero = genero,
                 PossuiRespostaCorreta = true,
                 Idioma = new IdiomaDTO { Id = plataforma.Portugues.Id },
-                MultiplaEscolha = new QuestaoMultiplaEscolhaDTO { Alternativas = { new QuestaoAlternativaDTO { Texto = "Certa", EhCorreta = true, Peso = 1 }, new QuestaoAlternativaDTO { Texto = "Errada" } } },
+                MultiplaEscolha = new QuestaoMultiplaEscolhaDTO { Alternativas = { new QuestaoAlternativaDTO { Texto = "Certa", EhCorreta = true, Peso = 10 }, new QuestaoAlternativaDTO { Texto = "Errada", Peso = 9 } } },
                 Dissertativa = new QuestaoDissertativaDTO { LinhaUnica = idTipo == 3, Peso = 2 },
                 Upload = new QuestaoUploadDTO { Peso = 3 },
                 Matriz = new QuestaoMatrizDTO

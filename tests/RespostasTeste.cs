@@ -39,7 +39,9 @@ namespace br.ixvanor.produto.survey.Testes
 
                 Assert.Equal(AvaliacaoPesquisaRespostaStatus.EmAndamento, resposta.Status);
                 Assert.NotNull(resposta.DataInicio);
-                Assert.Equal(AvaliacaoPesquisaRespostaStatus.EmAndamento, fachada.ObterTodasAvaliacoesConsolidadasLazy().Single(x => x.IdAvaliacaoPesquisaResposta == resposta.Id).Status);
+                plataforma.Resolver<IServicoAvaliacaoPesquisa>().EncerrarEtapaAtual(resposta.Id);
+                var consolidada = fachada.ObterTodasAvaliacoesConsolidadasLazy().Single(x => x.IdAvaliacaoPesquisaResposta == resposta.Id);
+                Assert.Equal((AvaliacaoPesquisaRespostaStatus.Finalizada, (decimal?)0m, resposta.DataFinalizacao), (consolidada.Status, consolidada.Nota, consolidada.DataFinalizacao));
             }
         }
 
@@ -193,6 +195,7 @@ namespace br.ixvanor.produto.survey.Testes
 
                 servico.ResponderPesquisaAnonima(anonima.Id, vinculo.Id, AvaliacaoPesquisaContextoTipo.CursoPresencial, respostas, new List<int> { vinculo.Curso.Aulas.Single().Turmas.Last().Id }, plataforma.Usuario.Id);
                 servico.ResponderPesquisaAnonima(anonima.Id, 3, AvaliacaoPesquisaContextoTipo.Curso, respostas.Take(2), new List<int>());
+                servico.ResponderPesquisaAnonima(anonima.Id, 3, AvaliacaoPesquisaContextoTipo.Curso, respostas, new List<int>());
 
                 var finalizadas = servico.ObterTodasAsRespostasDeUmaAvaliacaoOuPesquisa(anonima.Id).ToList();
                 Assert.All(finalizadas, x => Assert.Equal((AvaliacaoPesquisaRespostaStatus.Finalizada, (int)UsuariosId.UsuarioAnonimo), (x.Status, x.Usuario.Id)));

@@ -19,7 +19,11 @@ namespace br.ixvanor.produto.plataforma.Dados
 
         public void Adicionar(object entidade)
         {
-            lock (_entidades) if (!_entidades.Contains(entidade)) _entidades.Add(entidade);
+            lock (_entidades)
+            {
+                if (!_entidades.Contains(entidade)) _entidades.Add(entidade);
+                AtribuirIds();
+            }
         }
 
         public void Remover(object entidade)

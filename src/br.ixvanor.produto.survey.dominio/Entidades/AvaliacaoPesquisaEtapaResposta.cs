@@ -15,6 +15,7 @@ namespace br.ixvanor.produto.survey.dominio.Entidades
         private readonly List<RespostaQuestao> _respostas = new List<RespostaQuestao>();
         private readonly List<DetalhamentoNota> _detalhamentoNotas = new List<DetalhamentoNota>();
         private List<IAvaliacaoPesquisaEtapaQuestao> _questoesSorteadas;
+        private bool _notaDoCorretor;
 
         protected AvaliacaoPesquisaEtapaResposta() { }
 
@@ -122,6 +123,7 @@ namespace br.ixvanor.produto.survey.dominio.Entidades
         public void Encerrar()
         {
             DataFim = DateTime.Now;
+            if (_notaDoCorretor) return;
             CorrecaoPendente = _questoesSorteadas.Any(x => x.NotaMaxima > 0 && _detalhamentoNotas.All(d => d.IdQuestao != x.Questao.Id));
             Nota = CalcularNota(x => true);
         }
@@ -130,6 +132,7 @@ namespace br.ixvanor.produto.survey.dominio.Entidades
         {
             Nota = Convert.ToDecimal(nota);
             CorrecaoPendente = false;
+            _notaDoCorretor = true;
         }
 
         public void PreencherDetalhamentoNota(int idCorretor, int idQuestao, double notaMaxima, double notaPreenchida)
@@ -162,6 +165,10 @@ namespace br.ixvanor.produto.survey.dominio.Entidades
                 var marcadas = respostas.Where(x => x.Alternativa != null).Select(x => x.Alternativa).ToList();
                 return marcadas.Count == corretas.Count && corretas.All(marcadas.Contains) && respostas.All(x => x.Alternativa != null) ? 1m : 0m;
             }
+
+            var pesoMaximo = questao.MultiplaEscolha?.Alternativas.Max(x => x.Peso) ?? 0m;
+            if (pesoMaximo > 0)
+                return Math.Min(1m, respostas.Sum(x => x.Alternativa?.Peso ?? 0m) / pesoMaximo);
 
             if (questao.MatrizOpcoes != null && questao.MatrizOpcoes.Linhas.Any(l => l.Celulas.Any(c => c.EhCorreta)))
             {

@@ -14,31 +14,21 @@ namespace br.ixvanor.produto.survey.dominio.Entidades
 
     public class AvalPesqRespostaConsolidada : EntidadeBase, IAvalPesqRespostaConsolidada
     {
-        public AvalPesqRespostaConsolidada(int idAvaliacaoPesquisaResposta)
+        private readonly IAvaliacaoPesquisaResposta _resposta;
+
+        public AvalPesqRespostaConsolidada(IAvaliacaoPesquisaResposta resposta)
         {
-            IdAvaliacaoPesquisaResposta = idAvaliacaoPesquisaResposta;
+            _resposta = resposta;
         }
 
-        public int IdAvaliacaoPesquisaResposta { get; private set; }
-        public int IdAvaliacaoPesquisa { get; private set; }
-        public int IdUsuario { get; private set; }
-        public AvaliacaoPesquisaContextoTipo ContextoTipo { get; private set; }
-        public int IdContexto { get; private set; }
-        public AvaliacaoPesquisaRespostaStatus Status { get; private set; }
-        public decimal? Nota { get; private set; }
-        public DateTime? DataInicio { get; private set; }
-        public DateTime? DataFinalizacao { get; private set; }
-
-        public void Atualizar(IAvaliacaoPesquisaResposta resposta)
-        {
-            IdAvaliacaoPesquisa = resposta.AvaliacaoPesquisa.Id;
-            IdUsuario = resposta.Usuario.Id;
-            ContextoTipo = resposta.Contexto.Tipo;
-            IdContexto = resposta.Contexto.Id;
-            Status = resposta.Status;
-            Nota = resposta.Nota;
-            DataInicio = resposta.DataInicio;
-            DataFinalizacao = resposta.DataFinalizacao;
-        }
+        public int IdAvaliacaoPesquisaResposta => _resposta.Id;
+        public int IdAvaliacaoPesquisa => _resposta.AvaliacaoPesquisa.Id;
+        public int IdUsuario => _resposta.Usuario.Id;
+        public AvaliacaoPesquisaContextoTipo ContextoTipo => _resposta.Contexto.Tipo;
+        public int IdContexto => _resposta.Contexto.Id;
+        public AvaliacaoPesquisaRespostaStatus Status => _resposta.Status;
+        public decimal? Nota => _resposta.Nota;
+        public DateTime? DataInicio => _resposta.DataInicio;
+        public DateTime? DataFinalizacao => _resposta.DataFinalizacao;
     }
 }

@@ -161,6 +161,12 @@ namespace br.ixvanor.produto.survey.infra.Repositorios
 
     public class RepositorioAvaliacaoPesquisaResposta : Repositorio<AvaliacaoPesquisaResposta>, IRepositorioAvaliacaoPesquisaResposta
     {
+        private static readonly AvaliacaoPesquisaContextoTipo[] ContextosDoVinculoNoCurso =
+        {
+            AvaliacaoPesquisaContextoTipo.CursoOnline, AvaliacaoPesquisaContextoTipo.CursoPresencial, AvaliacaoPesquisaContextoTipo.VersaoCursoPresencial,
+            AvaliacaoPesquisaContextoTipo.EmailURLSoSQ, AvaliacaoPesquisaContextoTipo.Turma
+        };
+
         public RepositorioAvaliacaoPesquisaResposta(BancoDeDados bancoDeDados) : base(bancoDeDados) { }
 
         private IEnumerable<AvaliacaoPesquisaEtapaResposta> EtapasRespondidas(int idAvaliacaoPesquisa) =>
@@ -250,7 +256,7 @@ namespace br.ixvanor.produto.survey.infra.Repositorios
         {
             var idsContextos = _bancoDeDados.Conjunto<CursoAvaliacaoPesquisa>()
                 .Where(x => idsCursoAvaliacaoPesquisa.Contains(x.Id) && (int)x.RealizacaoTipo == (int)realizacaoTipo).Select(x => x.Id).ToList();
-            return Conjunto().Any(x => x.AvaliacaoPesquisa.Id == idAvaliacaoPesquisa && x.Contexto.Tipo == AvaliacaoPesquisaContextoTipo.Curso && idsContextos.Contains(x.Contexto.Id));
+            return Conjunto().Any(x => x.AvaliacaoPesquisa.Id == idAvaliacaoPesquisa && ContextosDoVinculoNoCurso.Contains(x.Contexto.Tipo) && idsContextos.Contains(x.Contexto.Id));
         }
 
         public IEnumerable<AvaliacaoPesquisaRespostaDTO> ObterUsuariosAvalicaoPesquisaCorrecaoPendente(int idAvaliacaoPesquisa, int idUsuario, PaginacaoDTO paginacao, out int totalRegistros, bool ehAdministrador)
@@ -319,12 +325,7 @@ namespace br.ixvanor.produto.survey.infra.Repositorios
             }
 
             if (consolidada == null)
-            {
-                consolidada = new AvalPesqRespostaConsolidada(idAvaliacaoPesquisaResposta);
-                Adicionar(consolidada);
-            }
-
-            consolidada.Atualizar(resposta);
+                Adicionar(new AvalPesqRespostaConsolidada(resposta));
         }
     }
 
