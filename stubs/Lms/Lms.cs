@@ -161,9 +161,7 @@ namespace br.ixvanor.produto.core.dominio.Produtos.LMS.Entidades
 {
     public class Trilha : EntidadeBase
     {
-        public string Nome { get; set; }
         public List<Usuario> Usuarios { get; set; } = new List<Usuario>();
-        public List<SubTrilha> SubTrilhas { get; set; } = new List<SubTrilha>();
     }
 }
 

@@ -95,8 +95,6 @@ namespace br.ixvanor.produto.core.dominio.Produtos.Survey.ObjetosValor
 
     public class AvaliacaoPesquisaContexto
     {
-        protected AvaliacaoPesquisaContexto() { }
-
         public AvaliacaoPesquisaContexto(int id, AvaliacaoPesquisaContextoTipo tipo, int? rodadaContexto = null, int? idMatricula = null)
         {
             Id = id;

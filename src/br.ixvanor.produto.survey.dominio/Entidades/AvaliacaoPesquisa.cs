@@ -20,8 +20,6 @@ namespace br.ixvanor.produto.survey.dominio.Entidades
         private List<ICompetencia> _competencias = new List<ICompetencia>();
         private List<IMoedaValor> _ganhos = new List<IMoedaValor>();
 
-        protected AvaliacaoPesquisa() { }
-
         public AvaliacaoPesquisa(string titulo, string feedbackPositivo, string feedbackNegativo, IIdioma idioma, IEnumerable<IAvaliacaoPesquisaCategoria> categorias, PublicacaoStatus status, string feedbackPesquisa)
         {
             Tipo = AvaliacaoPesquisaTipo.DigitalGame;
@@ -176,8 +174,6 @@ namespace br.ixvanor.produto.survey.dominio.Entidades
 
     public class AvaliacaoPesquisaTraducao : EntidadeBase, IAvaliacaoPesquisaTraducao
     {
-        protected AvaliacaoPesquisaTraducao() { }
-
         public AvaliacaoPesquisaTraducao(IIdioma idioma)
         {
             Idioma = idioma;

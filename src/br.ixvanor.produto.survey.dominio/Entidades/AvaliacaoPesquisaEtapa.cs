@@ -12,8 +12,6 @@ namespace br.ixvanor.produto.survey.dominio.Entidades
     {
         private readonly List<AvaliacaoPesquisaEtapaQuestao> _questoes = new List<AvaliacaoPesquisaEtapaQuestao>();
 
-        protected AvaliacaoPesquisaEtapa() { }
-
         public AvaliacaoPesquisaEtapa(AvaliacaoPesquisa avaliacaoPesquisa, AvaliacaoPesquisaEtapaTipo tipo, int ordem)
         {
             AvaliacaoPesquisa = avaliacaoPesquisa;
@@ -82,8 +80,6 @@ namespace br.ixvanor.produto.survey.dominio.Entidades
     public class AvaliacaoPesquisaEtapaQuestao : EntidadeBase, IAvaliacaoPesquisaEtapaQuestao
     {
         private List<KeyValuePair<IPessoa, string>> _avaliados = new List<KeyValuePair<IPessoa, string>>();
-
-        protected AvaliacaoPesquisaEtapaQuestao() { }
 
         public AvaliacaoPesquisaEtapaQuestao(AvaliacaoPesquisaEtapa etapa, IQuestao questao)
         {

@@ -17,8 +17,6 @@ namespace br.ixvanor.produto.survey.dominio.Entidades
         private List<IAvaliacaoPesquisaEtapaQuestao> _questoesSorteadas;
         private bool _notaDoCorretor;
 
-        protected AvaliacaoPesquisaEtapaResposta() { }
-
         public AvaliacaoPesquisaEtapaResposta(AvaliacaoPesquisaResposta avaliacaoPesquisaResposta, IAvaliacaoPesquisaEtapa etapa)
         {
             AvaliacaoPesquisaResposta = avaliacaoPesquisaResposta;

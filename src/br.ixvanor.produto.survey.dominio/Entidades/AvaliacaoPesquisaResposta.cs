@@ -14,8 +14,6 @@ namespace br.ixvanor.produto.survey.dominio.Entidades
         private readonly List<AvaliacaoPesquisaEtapaResposta> _respostasDasEtapas = new List<AvaliacaoPesquisaEtapaResposta>();
         private readonly List<AvaliacaoPesquisaRespostaCompetencia> _competencias = new List<AvaliacaoPesquisaRespostaCompetencia>();
 
-        protected AvaliacaoPesquisaResposta() { }
-
         public AvaliacaoPesquisaResposta(IAvaliacaoPesquisa avaliacaoPesquisa, AvaliacaoPesquisaContexto contexto, IUsuario usuario)
             : this(avaliacaoPesquisa, contexto, usuario, null)
         {

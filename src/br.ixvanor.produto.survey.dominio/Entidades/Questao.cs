@@ -13,8 +13,6 @@ namespace br.ixvanor.produto.survey.dominio.Entidades
         private List<QuestaoQuestaoCategoria> _categorias = new List<QuestaoQuestaoCategoria>();
         private List<ICompetenciaIndicador> _indicadores = new List<ICompetenciaIndicador>();
 
-        protected Questao() { }
-
         private Questao(GeneroQuestao genero, string texto, IIdioma idioma, IEnumerable<IQuestaoCategoria> categorias, QuestaoTipo tipo, bool habilitarRegraDeCorrecaoEDesempate, IAvaliacaoPesquisaEtapa avaliacaoPesquisaEtapa, int? nivelDeDificuldade)
         {
             Genero = genero;
@@ -113,8 +111,6 @@ namespace br.ixvanor.produto.survey.dominio.Entidades
 
     public class QuestaoTraducao : EntidadeBase, IQuestaoTraducao
     {
-        protected QuestaoTraducao() { }
-
         public QuestaoTraducao(string questao, IIdioma idioma)
         {
             Questao = questao;
@@ -159,8 +155,6 @@ namespace br.ixvanor.produto.survey.dominio.Entidades
 
     public class QuestaoMultiplaEscolhaAlternativa : EntidadeComTraducaoTexto, IQuestaoMultiplaEscolhaAlternativa
     {
-        protected QuestaoMultiplaEscolhaAlternativa() { }
-
         public QuestaoMultiplaEscolhaAlternativa(string texto, IIdioma idioma, bool ehCorreta, decimal? peso = null, bool pedirJustificativa = false, bool justificativaObrigatoria = false)
             : base(texto, idioma)
         {
@@ -193,8 +187,6 @@ namespace br.ixvanor.produto.survey.dominio.Entidades
     {
         private readonly List<TraducaoTexto> _traducoes = new List<TraducaoTexto>();
 
-        protected QuestaoMatrizOpcoesColuna() { }
-
         public QuestaoMatrizOpcoesColuna(int ordem, string texto, IIdioma idioma)
         {
             Ordem = ordem;
@@ -214,8 +206,6 @@ namespace br.ixvanor.produto.survey.dominio.Entidades
     {
         private readonly List<QuestaoMatrizOpcoesCelula> _celulas = new List<QuestaoMatrizOpcoesCelula>();
 
-        protected QuestaoMatrizOpcoesLinha() { }
-
         public QuestaoMatrizOpcoesLinha(int ordem, string texto, IIdioma idioma) : base(ordem, texto, idioma) { }
 
         public IEnumerable<IQuestaoMatrizOpcoesCelula> Celulas => _celulas;
@@ -228,8 +218,6 @@ namespace br.ixvanor.produto.survey.dominio.Entidades
 
     public class QuestaoMatrizOpcoesCelula : EntidadeBase, IQuestaoMatrizOpcoesCelula
     {
-        protected QuestaoMatrizOpcoesCelula() { }
-
         public QuestaoMatrizOpcoesCelula(IQuestaoMatrizOpcoesColuna coluna, bool ehCorreta, decimal? peso)
         {
             Coluna = coluna;

@@ -8,8 +8,6 @@ namespace br.ixvanor.produto.survey.dominio.Entidades
 {
     public class TraducaoNome : EntidadeBase, ITraducaoNome
     {
-        protected TraducaoNome() { }
-
         public TraducaoNome(string nome, IIdioma idioma)
         {
             Nome = nome;
@@ -22,8 +20,6 @@ namespace br.ixvanor.produto.survey.dominio.Entidades
 
     public class TraducaoTexto : EntidadeBase, ITraducaoMatriz
     {
-        protected TraducaoTexto() { }
-
         public TraducaoTexto(string texto, IIdioma idioma)
         {
             Texto = texto;
@@ -87,32 +83,26 @@ namespace br.ixvanor.produto.survey.dominio.Entidades
 
     public class QuestaoCategoria : Categoria, IQuestaoCategoria
     {
-        protected QuestaoCategoria() { }
         public QuestaoCategoria(string nome, IIdioma idioma) : base(nome, idioma) { }
     }
 
     public class AvaliacaoPesquisaCategoria : Categoria, IAvaliacaoPesquisaCategoria
     {
-        protected AvaliacaoPesquisaCategoria() { }
         public AvaliacaoPesquisaCategoria(string nome, IIdioma idioma) : base(nome, idioma) { }
     }
 
     public class QuestaoQuesito : EntidadeComTraducaoTexto, IQuestaoQuesito
     {
-        protected QuestaoQuesito() { }
         public QuestaoQuesito(string texto, IIdioma idioma) : base(texto, idioma) { }
     }
 
     public class QuestaoEscala : EntidadeComTraducaoTexto, IQuestaoEscala
     {
-        protected QuestaoEscala() { }
         public QuestaoEscala(string texto, IIdioma idioma) : base(texto, idioma) { }
     }
 
     public class QuestaoQuestaoCategoria : EntidadeBase
     {
-        protected QuestaoQuestaoCategoria() { }
-
         public QuestaoQuestaoCategoria(Questao questao, IQuestaoCategoria categoria)
         {
             Questao = questao;
@@ -125,8 +115,6 @@ namespace br.ixvanor.produto.survey.dominio.Entidades
 
     public class AvalPesquisaAvalCategoria : EntidadeBase
     {
-        protected AvalPesquisaAvalCategoria() { }
-
         public AvalPesquisaAvalCategoria(AvaliacaoPesquisa avaliacaoPesquisa, IAvaliacaoPesquisaCategoria categoria)
         {
             AvaliacaoPesquisa = avaliacaoPesquisa;
