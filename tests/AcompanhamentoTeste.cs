@@ -27,6 +27,8 @@ namespace br.ixvanor.produto.survey.Testes
                 Assert.Equal(CursoUsuarioStatus.Curso, matricula.Status);
                 Assert.Equal((AvaliacaoPesquisaRespostaStatus.EmAndamento, (DateTime?)null), (online.Status, online.DataFinalizacao));
                 Assert.Equal(AvaliacaoPesquisaRespostaStatus.EmAndamento, plataforma.Resolver<IServicoSurvey>().ObterTodasAvaliacoesConsolidadasLazy().Single(x => x.IdAvaliacaoPesquisaResposta == online.Id).Status);
+                vinculo.Curso.Alunos.Clear();
+                servico.ReiniciarAvaliacaoPesquisa(online.Id);
             }
         }
 
@@ -67,16 +69,18 @@ namespace br.ixvanor.produto.survey.Testes
                 var avaliacao = (AvaliacaoPesquisa)AvaliacoesTeste.NovaAvaliacaoComEtapa(plataforma);
                 var vinculo = RespostasTeste.CursoComAluno(plataforma, avaliacao, out var aluno);
                 var resposta = RespostasTeste.Iniciar(plataforma, avaliacao, Ctx.Curso, vinculo.Id, 1);
-                var dispensas = new List<DispensarDTO> { new DispensarDTO { IdUsuarioLogado = 7, AvaliacaoPesquisa = avaliacao, AvaliacaoPesquisaResposta = resposta } };
+                var turma = RespostasTeste.Iniciar(plataforma, avaliacao, Ctx.Turma, 5);
+                var dispensas = new[] { resposta, turma }.Select(x => new DispensarDTO { IdUsuarioLogado = 7, AvaliacaoPesquisa = avaliacao, AvaliacaoPesquisaResposta = x }).ToList();
 
                 servico.Desobrigar(avaliacao.Id, dispensas);
-                Assert.Equal(resposta, avaliacao.Dispensas.Single().AvaliacaoPesquisaResposta);
+                Assert.Equal(resposta, avaliacao.Dispensas.First().AvaliacaoPesquisaResposta);
                 Assert.Equal(AvaliacaoPesquisaRespostaStatus.Dispensado, resposta.Status);
                 servico.Obrigar(avaliacao.Id, dispensas);
                 Assert.Empty(avaliacao.Dispensas);
+                Assert.Equal(AvaliacaoPesquisaRespostaStatus.EmAndamento, resposta.Status);
                 var eventos = plataforma.EventosDo<ObrigarOuDesobrigarAvaliacao>().ToList();
                 Assert.Equal(new[] { false, false, true, true }, eventos.Select(x => x.Obrigar));
-                Assert.Equal(vinculo.Curso.Id, eventos[1].Acoes.Single().idCursoContexto);
+                Assert.Equal(new[] { vinculo.Curso.Id, 0 }, eventos[1].Acoes.Select(x => x.idCursoContexto));
 
                 var outra = AvaliacoesTeste.NovaAvaliacaoComEtapa(plataforma);
                 vinculo.Curso.AvaliacoesPesquisas.Add(plataforma.Adicionar(new CursoAvaliacaoPesquisa { Curso = vinculo.Curso, IdAvaliacaoPesquisa = outra.Id }));
@@ -119,6 +123,8 @@ namespace br.ixvanor.produto.survey.Testes
                 avaliacao.RemoverEtapa(avaliacao.Etapas.First().Id);
                 servico.RecriarVinculosEtapasRespostaDaAvaliacaoPesquisaResposta(avaliacao.Id);
                 Assert.Same(avaliacao.Etapas.Single(), emAndamento.EtapaAtual.Etapa);
+                servico.CriarNovaQuestao(new AvaliacaoPesquisaEtapaDTO { IdAvaliacaoPesquisa = avaliacao.Id }, 7);
+                Assert.Equal(3, ((AvaliacaoPesquisaEtapa)avaliacao.Etapas.Last()).Ordem);
             }
         }
 

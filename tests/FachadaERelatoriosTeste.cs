@@ -73,6 +73,8 @@ namespace br.ixvanor.produto.survey.Testes
                 Assert.Single(fachada.ObterUsuariosVinculadosAvaliacaoPesquisaPaginado(avaliacao.Id, plataforma.Usuario.Lider.Id, "Ana", paginacao, out total));
                 Assert.Empty(fachada.ObterUsuariosVinculadosAvaliacaoPesquisaPaginado(avaliacao.Id, 999, null, paginacao, out total));
                 Assert.Single(fachada.ObterUsuariosVinculadosAvaliacaoPesquisaPaginado(avaliacao.Id, 999, null, paginacao, out total, true));
+                fachada.ObterUsuariosVinculadosAvaliacaoPesquisaPaginado(avaliacao.Id, 999, "Bia", paginacao, out total, true);
+                Assert.Equal(0, total);
                 var questoes = fachada.ObterQuestoesERespostasAvaliacaoDoUsuario(avaliacao.Id, resposta.EtapaAnterior.Id, 0, plataforma.Usuario.Id);
                 Assert.Equal(("Resposta", 10m), (questoes.Single().Resposta, questoes.Single().NotaMaxima));
                 Assert.Single(fachada.ObterQuestoesERespostasAvaliacaoDoUsuario(avaliacao.Id, resposta.EtapaAnterior.Id, 0));

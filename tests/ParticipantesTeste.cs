@@ -60,6 +60,8 @@ namespace br.ixvanor.produto.survey.Testes
                 var disponiveis = servico.ObterUsuariosDisponiveis(7, avaliacao.Id, new FiltroPesquisaUsuarioDTO { PalavraChave = "  brun ", IdEmpresa = 1 });
                 Assert.Equal(new[] { "Bruna" }, disponiveis.Itens.Select(x => x.Nome));
                 Assert.Empty(servico.ObterUsuariosDisponiveis(7, avaliacao.Id, new FiltroPesquisaUsuarioDTO { IdEmpresa = 1, CargosFiltro = new List<int> { gerente.Id } }).Itens);
+                servico.AdicionarUsuarios(avaliacao.Id, new List<int> { plataforma.Adicionar(new Usuario { Nome = "Aline" }).Id }, 7);
+                Assert.Equal("Aline", servico.ObterUsuariosVinculadosComPaginacao(avaliacao.Id, 1, 1, out total).Single().Nome);
             }
         }
     }

@@ -84,7 +84,7 @@ namespace br.ixvanor.produto.survey.Testes
             {
                 var servico = plataforma.Resolver<IServicoQuestao>();
                 var dto = NovaQuestao(plataforma, 2, "Quais EPIs?");
-                dto.Imagem = new KeyValuePair<string, string>(plataforma.CriarArquivoTemporario("a.png"), "a.png");
+                dto.Imagem = new KeyValuePair<string, string>(plataforma.CriarArquivoTemporario("a.png"), "a_en-US.png");
                 var questao = servico.Adicionar(dto, 7);
                 var alternativas = questao.MultiplaEscolha.Alternativas.ToList();
 
@@ -106,7 +106,7 @@ namespace br.ixvanor.produto.survey.Testes
                 Assert.Equal(new[] { "Certa", "Right" }, alternativas[0].Traducoes.Select(x => x.Texto));
                 Assert.Equal(4, alternativas[0].Peso);
                 Assert.True(alternativas[0].PedirJustificativa);
-                Assert.Equal(new[] { "a_pt-BR.png", "b_en-US.png" }, Directory.GetFiles(plataforma.CaminhoFisico($"Uploads/Survey/Questoes/{questao.Id}")).Select(Path.GetFileName).OrderBy(x => x));
+                Assert.Equal(new[] { "a_en-US_pt-BR.png", "b_en-US.png" }, Directory.GetFiles(plataforma.CaminhoFisico($"Uploads/Survey/Questoes/{questao.Id}")).Select(Path.GetFileName).OrderBy(x => x));
                 Assert.Equal(1, plataforma.Banco.Conjunto<RegistroAuditoria>().Count(x => x.Acao == AcoesAuditoria.Alterar));
             }
         }

@@ -89,8 +89,9 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
                         _repositorioQuestao.Adicionar((Questao)q);
                     }
 
-                    var quesitos = questaoDTO.Quesitos.Select(x => ObterQuesitos(x, etapa.AvaliacaoPesquisa, quesitosExistentes)).ToList();
-                    q.MatrizInstrutor.AlterarListaDeQuesitos(quesitos);
+                    var quesitos = questaoDTO.Quesitos?.Select(x => ObterQuesitos(x, etapa.AvaliacaoPesquisa, quesitosExistentes)).ToList();
+                    if (quesitos != null)
+                        q.MatrizInstrutor.AlterarListaDeQuesitos(quesitos);
 
                     avaliados = questaoDTO.Avaliados != null
                                 ? questaoDTO.Avaliados.Select(avaliado => new { avaliado, pessoa = pessoasAvaliadas.First(x => x.Id == avaliado.Key) })

@@ -34,26 +34,29 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
 
                 var aluno = cursoAvaliacaoPesquisa.Curso.Alunos.Where(x => x.Usuario.Id == avaliacaoPesquisaResposta.Usuario.Id).SingleOrDefault();
 
-                if (avaliacaoPesquisaResposta.Contexto.Tipo == AvaliacaoPesquisaContextoTipo.CursoOnline)
+                if (aluno != null)
                 {
-                    var cursoOnlineAluno = aluno.ObterRodadasDoAlunoNoCurso(cursoAvaliacaoPesquisa.Curso.Id).Where(x => x.Rodada == avaliacaoPesquisaResposta.Contexto.RodadaContexto).FirstOrDefault();
+                    if (avaliacaoPesquisaResposta.Contexto.Tipo == AvaliacaoPesquisaContextoTipo.CursoOnline)
+                    {
+                        var cursoOnlineAluno = aluno.ObterRodadasDoAlunoNoCurso(cursoAvaliacaoPesquisa.Curso.Id).Where(x => x.Rodada == avaliacaoPesquisaResposta.Contexto.RodadaContexto).FirstOrDefault();
 
-                    if (cursoOnlineAluno.IsNotNullOrEmpty())
-                        cursoOnlineAluno.AlterarCursoOnlineAlunoStatus(CursoOnlineAlunoStatus.Cursando);
-                }
-                else if (avaliacaoPesquisaResposta.Contexto.Tipo == AvaliacaoPesquisaContextoTipo.CursoPresencial)
-                {
-                    var matriculaPresencial = aluno.MatriculasCursoPresencial.Where(x => x.Id == avaliacaoPesquisaResposta.Contexto.IdMatricula).FirstOrDefault();
-                    matriculaPresencial.AlterarStatusPresencial(CursoUsuarioStatus.Curso);
-                }
-                else
-                {
-                    var matricula = aluno.MatriculasCursoPresencial.Where(x => x.Curso.Id == cursoAvaliacaoPesquisa.Curso.Id && x.MatriculasAulas.Select(a => a.Id).ToList().Contains(avaliacaoPesquisaResposta.Contexto.IdMatricula.GetValueOrDefault())).FirstOrDefault();
-                    var matriculaAula = matricula.MatriculasAulas.Where(x => x.Id == avaliacaoPesquisaResposta.Contexto.IdMatricula).FirstOrDefault();
+                        if (cursoOnlineAluno.IsNotNullOrEmpty())
+                            cursoOnlineAluno.AlterarCursoOnlineAlunoStatus(CursoOnlineAlunoStatus.Cursando);
+                    }
+                    else if (avaliacaoPesquisaResposta.Contexto.Tipo == AvaliacaoPesquisaContextoTipo.CursoPresencial)
+                    {
+                        var matriculaPresencial = aluno.MatriculasCursoPresencial.Where(x => x.Id == avaliacaoPesquisaResposta.Contexto.IdMatricula).FirstOrDefault();
+                        matriculaPresencial.AlterarStatusPresencial(CursoUsuarioStatus.Curso);
+                    }
+                    else
+                    {
+                        var matricula = aluno.MatriculasCursoPresencial.Where(x => x.Curso.Id == cursoAvaliacaoPesquisa.Curso.Id && x.MatriculasAulas.Select(a => a.Id).ToList().Contains(avaliacaoPesquisaResposta.Contexto.IdMatricula.GetValueOrDefault())).FirstOrDefault();
+                        var matriculaAula = matricula.MatriculasAulas.Where(x => x.Id == avaliacaoPesquisaResposta.Contexto.IdMatricula).FirstOrDefault();
 
-                    matriculaAula.AlterarStatusMatricula(CursoUsuarioStatus.Curso);
+                        matriculaAula.AlterarStatusMatricula(CursoUsuarioStatus.Curso);
 
-                    matricula.AlterarStatusPresencial(CursoUsuarioStatus.Curso);
+                        matricula.AlterarStatusPresencial(CursoUsuarioStatus.Curso);
+                    }
                 }
             }
 

@@ -315,9 +315,7 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
 
         public List<AvaliacaoPesquisaRespostaDTO> ObterUsuariosVinculadosAvaliacaoPesquisaPaginado(int idAvaliacao, int idUsuario, string palavraChave, PaginacaoDTO paginacao, out int totalRegistros, bool ehAdministrador = false)
         {
-            bool palavraChaveEhNulaOuVazia = String.IsNullOrWhiteSpace(palavraChave);
-            return this._repositorioAvaliacaoPesquisaResposta.ObterUsuariosAvalicaoPesquisaCorrecaoPendente(idAvaliacao, idUsuario, paginacao, out totalRegistros, ehAdministrador)
-                .Where(avaliacao => palavraChaveEhNulaOuVazia || avaliacao.Nome.Contains(palavraChave)).ToList();
+            return this._repositorioAvaliacaoPesquisaResposta.ObterUsuariosAvalicaoPesquisaCorrecaoPendente(idAvaliacao, idUsuario, palavraChave, paginacao, out totalRegistros, ehAdministrador).ToList();
         }
 
         public List<AvaliacaoPesquisaRespostaDTO> ObterTodosUsuariosVinculadosAvaliacaoPesquisaPaginado(int idAvaliacao, PaginacaoDTO paginacao, out int totalRegistros)

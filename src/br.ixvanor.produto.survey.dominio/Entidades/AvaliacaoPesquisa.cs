@@ -111,7 +111,7 @@ namespace br.ixvanor.produto.survey.dominio.Entidades
 
         public AvaliacaoPesquisaEtapa AdicionarEtapa(List<KeyValuePair<IIdioma, string>> traducoes, decimal? notaDeCorte, int quantidadeDeQuestoes, bool questoesAleatorias, bool alternativasAleatorias, AvaliacaoPesquisaEtapaTipo tipo, int quantidadeDeQuestoesExibida)
         {
-            var etapa = new AvaliacaoPesquisaEtapa(this, tipo, _etapas.Count + 1);
+            var etapa = new AvaliacaoPesquisaEtapa(this, tipo, _etapas.Select(x => x.Ordem).DefaultIfEmpty().Max() + 1);
             etapa.Alterar(traducoes, notaDeCorte, quantidadeDeQuestoes, questoesAleatorias, alternativasAleatorias, quantidadeDeQuestoesExibida);
             _etapas.Add(etapa);
             return etapa;
@@ -147,6 +147,7 @@ namespace br.ixvanor.produto.survey.dominio.Entidades
         public void DesfazerDispensaUsuario(int idUsuarioLogado, IAvaliacaoPesquisa avaliacaoPesquisa, IAvaliacaoPesquisaResposta avaliacaoPesquisaResposta)
         {
             _dispensas.RemoveAll(x => x.AvaliacaoPesquisaResposta == avaliacaoPesquisaResposta);
+            ((AvaliacaoPesquisaResposta)avaliacaoPesquisaResposta).DesfazerDispensa();
         }
 
         public IAvaliacaoPesquisaResposta Responder(AvaliacaoPesquisaContexto contexto, IUsuario usuario, IUsuario liderado = null, bool manterStatusAIniciar = false, DateTime? dataLiberacao = null)

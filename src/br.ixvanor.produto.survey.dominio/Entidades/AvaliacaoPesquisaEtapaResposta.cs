@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using br.ixvanor.produto.core.dominio.Core.Entidades;
 using br.ixvanor.produto.core.dominio.Core.Entidades.Interfaces;
 using br.ixvanor.produto.core.dominio.Produtos.Survey.Entidades.Interfaces;
@@ -11,7 +12,7 @@ namespace br.ixvanor.produto.survey.dominio.Entidades
 {
     public class AvaliacaoPesquisaEtapaResposta : EntidadeBase, IAvaliacaoPesquisaEtapaResposta
     {
-        private static readonly Random Sorteio = new Random();
+        private static readonly ThreadLocal<Random> Sorteio = new ThreadLocal<Random>(() => new Random(Guid.NewGuid().GetHashCode()));
         private readonly List<RespostaQuestao> _respostas = new List<RespostaQuestao>();
         private readonly List<DetalhamentoNota> _detalhamentoNotas = new List<DetalhamentoNota>();
         private List<IAvaliacaoPesquisaEtapaQuestao> _questoesSorteadas;
@@ -24,7 +25,7 @@ namespace br.ixvanor.produto.survey.dominio.Entidades
             DataInicio = DateTime.Now;
             var questoes = etapa.Questoes.ToList();
             _questoesSorteadas = ((AvaliacaoPesquisaEtapa)etapa).QuestoesAleatorias
-                ? questoes.OrderBy(x => Sorteio.Next()).Take(Math.Max(1, etapa.QuantidadeDeQuestoesExibida)).ToList()
+                ? questoes.OrderBy(x => Sorteio.Value.Next()).Take(Math.Max(1, etapa.QuantidadeDeQuestoesExibida)).ToList()
                 : questoes;
         }
 
@@ -113,7 +114,7 @@ namespace br.ixvanor.produto.survey.dominio.Entidades
         public void SortearQuestoesNaoRespondidas()
         {
             var naoRespondidas = QuestoesNaoRespondidas.ToList();
-            var disponiveis = Etapa.Questoes.Except(_questoesSorteadas).OrderBy(x => Sorteio.Next()).ToList();
+            var disponiveis = Etapa.Questoes.Except(_questoesSorteadas).OrderBy(x => Sorteio.Value.Next()).ToList();
             var novas = disponiveis.Concat(naoRespondidas).Take(naoRespondidas.Count).ToList();
             _questoesSorteadas = _questoesSorteadas.Except(naoRespondidas).Concat(novas).ToList();
         }

@@ -86,6 +86,11 @@ namespace br.ixvanor.produto.survey.dominio.Entidades
             Status = AvaliacaoPesquisaRespostaStatus.Dispensado;
         }
 
+        public void DesfazerDispensa()
+        {
+            Status = FoiRealizada ? AvaliacaoPesquisaRespostaStatus.Finalizada : DataInicio.HasValue ? AvaliacaoPesquisaRespostaStatus.EmAndamento : AvaliacaoPesquisaRespostaStatus.Ainiciar;
+        }
+
         public void AtualizarDataInicio()
         {
             DataInicio = DateTime.Now;

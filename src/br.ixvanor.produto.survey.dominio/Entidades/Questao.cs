@@ -104,7 +104,8 @@ namespace br.ixvanor.produto.survey.dominio.Entidades
             clone.AvaliacaoPesquisaEtapa = etapa;
             clone._categorias = _categorias.Select(x => new QuestaoQuestaoCategoria(clone, x.Categoria)).ToList();
             clone._indicadores = _indicadores.ToList();
-            clone.MatrizInstrutor = new QuestaoMatrizInstrutor(MatrizInstrutor.Quesitos.Select(x => x.Quesito).ToList(), MatrizInstrutor.Escalas.Select(x => x.Escala).ToList());
+            if (MatrizInstrutor != null)
+                clone.MatrizInstrutor = new QuestaoMatrizInstrutor(MatrizInstrutor.Quesitos.Select(x => x.Quesito).ToList(), MatrizInstrutor.Escalas.Select(x => x.Escala).ToList());
             return clone;
         }
     }

@@ -62,7 +62,7 @@ namespace br.ixvanor.produto.survey.dominio.Repositorios
         bool ExisteAvaliacaoPesquisaEtapaPendenteDeCorrecao(int idAvaliacaoPesquisaEtapa);
         void ExcluirAvaliacaoPesquisaResposta(int idAvaliacaoPesquisaResposta);
         bool AvaliacaoPesquisaVinculadaNoCursoJaPossuiResposta(int idAvaliacaoPesquisa, List<int> idsCursoAvaliacaoPesquisa, CursoAvaliacaoPesquisaRealizacaoTipo realizacaoTipo);
-        IEnumerable<AvaliacaoPesquisaRespostaDTO> ObterUsuariosAvalicaoPesquisaCorrecaoPendente(int idAvaliacaoPesquisa, int idUsuario, PaginacaoDTO paginacao, out int totalRegistros, bool ehAdministrador);
+        IEnumerable<AvaliacaoPesquisaRespostaDTO> ObterUsuariosAvalicaoPesquisaCorrecaoPendente(int idAvaliacaoPesquisa, int idUsuario, string palavraChave, PaginacaoDTO paginacao, out int totalRegistros, bool ehAdministrador);
         IEnumerable<AvaliacaoPesquisaRespostaDTO> ObterTodosUsuariosAvalicaoPesquisaCorrecaoPendente(int idAvaliacaoPesquisa, PaginacaoDTO paginacao, out int totalRegistros);
         List<AvaliacaoPesquisaQuestaoRespostaDTO> ObterQuestoesERespostasDeUmaAvaliacaoPeloIdDoUsuario(int idAvaliacaoPesquisa, int idAvaliacaoPesquisaEtapaResposta, int idCurso, int idUsuario);
         List<AvaliacaoPesquisaQuestaoRespostaDTO> ObterQuestoesERespostasDeUmaAvaliacaoPeloIdAvaliacao(int idAvaliacaoPesquisa, int idAvaliacaoPesquisaEtapaResposta, int idCurso);

@@ -259,9 +259,9 @@ namespace br.ixvanor.produto.survey.infra.Repositorios
             return Conjunto().Any(x => x.AvaliacaoPesquisa.Id == idAvaliacaoPesquisa && ContextosDoVinculoNoCurso.Contains(x.Contexto.Tipo) && idsContextos.Contains(x.Contexto.Id));
         }
 
-        public IEnumerable<AvaliacaoPesquisaRespostaDTO> ObterUsuariosAvalicaoPesquisaCorrecaoPendente(int idAvaliacaoPesquisa, int idUsuario, PaginacaoDTO paginacao, out int totalRegistros, bool ehAdministrador)
+        public IEnumerable<AvaliacaoPesquisaRespostaDTO> ObterUsuariosAvalicaoPesquisaCorrecaoPendente(int idAvaliacaoPesquisa, int idUsuario, string palavraChave, PaginacaoDTO paginacao, out int totalRegistros, bool ehAdministrador)
         {
-            return CorrecoesPendentes(idAvaliacaoPesquisa, x => ehAdministrador || (x.Usuario.Lider != null && x.Usuario.Lider.Id == idUsuario), paginacao, out totalRegistros);
+            return CorrecoesPendentes(idAvaliacaoPesquisa, x => (ehAdministrador || (x.Usuario.Lider != null && x.Usuario.Lider.Id == idUsuario)) && (string.IsNullOrWhiteSpace(palavraChave) || x.Usuario.Nome.Contains(palavraChave)), paginacao, out totalRegistros);
         }
 
         public IEnumerable<AvaliacaoPesquisaRespostaDTO> ObterTodosUsuariosAvalicaoPesquisaCorrecaoPendente(int idAvaliacaoPesquisa, PaginacaoDTO paginacao, out int totalRegistros)

@@ -25,10 +25,10 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
             var avaliacaoPesquisa = _repositorioAvaliacaoPesquisa.ObterPorId(idAvaliacaoPesquisa);
             quantidadeRegistros = ((IAvaliacaoPesquisa)avaliacaoPesquisa).Usuarios.Count();
             var avaliacaoPesquisaResposta = _repositorioAvaliacaoPesquisaResposta.ObterTodosOndeLazy(_ => _.AvaliacaoPesquisa.Id == idAvaliacaoPesquisa && _.Contexto.Tipo == AvaliacaoPesquisaContextoTipo.PesquisaAvulsa);
-            return ((IAvaliacaoPesquisa)avaliacaoPesquisa).Usuarios.Skip((paginaAtual - 1) * registrosPorPagina).Take(registrosPorPagina).Select(usuario => new{ usuario, resposta = avaliacaoPesquisaResposta.FirstOrDefault(x => x.Usuario.Id == usuario.Id) }).Select(a => new{ Usuario = a.usuario, Resposta = a.resposta }).ToList().Select(x => new UsuarioVinculadoDTO
+            return ((IAvaliacaoPesquisa)avaliacaoPesquisa).Usuarios.OrderBy(usuario => ((IPessoa)usuario).Nome).Skip((paginaAtual - 1) * registrosPorPagina).Take(registrosPorPagina).Select(usuario => new{ usuario, resposta = avaliacaoPesquisaResposta.FirstOrDefault(x => x.Usuario.Id == usuario.Id) }).Select(a => new{ Usuario = a.usuario, Resposta = a.resposta }).ToList().Select(x => new UsuarioVinculadoDTO
             {
                 IdAvaliacaoPesquisa = idAvaliacaoPesquisa, IdUsuario = x.Usuario.Id, Nome = ((IPessoa)x.Usuario).Nome, Cargo = x.Usuario.Posicao != null ? x.Usuario.Posicao.Cargo : null, Departamento = x.Usuario.Posicao != null ? x.Usuario.Posicao.Departamento : null, DataFinalizacao = x.Resposta != null ? x.Resposta.DataFinalizacao : null, QuestoesCorretas = x.Resposta != null ? x.Resposta.RespostasDasEtapas.SelectMany(y => y.RespostasMultiplaEscolhas).Count(m => m.EstaCerta) + x.Resposta.RespostasDasEtapas.SelectMany(y => y.RespostasMatrizOpcoes).Count(o => o.EstaCerta) : 0, QuestoesErradas = x.Resposta != null ? x.Resposta.RespostasDasEtapas.SelectMany(y => y.RespostasMultiplaEscolhas).Count(m => !m.EstaCerta) + x.Resposta.RespostasDasEtapas.SelectMany(y => y.RespostasMatrizOpcoes).Count(o => !o.EstaCerta) : 0, Status = x.Resposta != null && x.Resposta.Status != AvaliacaoPesquisaRespostaStatus.Ainiciar ? x.Resposta.DataFinalizacao.HasValue ? AvaliacaoPesquisaRespostaStatus.Concluida : AvaliacaoPesquisaRespostaStatus.EmAndamento : AvaliacaoPesquisaRespostaStatus.Ainiciar
-            }).OrderBy(x => x.Nome).ToList();
+            }).ToList();
         }
 
         public IEnumerable<IAvaliacaoPesquisa> ObterTodasAsAvaliacoesEPesquisasVinculadasAoUsuario(int idUsuario)

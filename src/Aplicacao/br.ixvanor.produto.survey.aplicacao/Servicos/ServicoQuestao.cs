@@ -82,7 +82,7 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
                     var alternativas = questaoDTO.MultiplaEscolha.Alternativas.Select(alternativaDTO => new QuestaoMultiplaEscolhaAlternativa(alternativaDTO.Texto, idioma, !questaoDTO.MultiplaEscolha.HabilitarOutros && questaoDTO.Genero == GeneroQuestao.FechadaObjetiva && alternativaDTO.EhCorreta, alternativaDTO.Peso, alternativaDTO.PedirJustificativa, alternativaDTO.JustificativaObrigatoria)).Cast<IQuestaoMultiplaEscolhaAlternativa>().ToList();
                     if (questaoDTO.MultiplaEscolha.HabilitarOutros)
                     {
-                        var outros = new QuestaoMultiplaEscolhaAlternativa("Outros", _servicoIdioma.ObterIdiomaCorrente(), false);
+                        var outros = new QuestaoMultiplaEscolhaAlternativa("Outros", idioma, false);
                         alternativas.Add(outros);
                     }
                     questao = new Questao(questaoDTO.Genero, questaoDTO.Texto, idioma, categorias, alternativas, habilitarRegraDeCorrecaoEDesempate, questaoDTO.MultiplaEscolha.HabilitarOutros, avaliacaoPesquisaEtapa, questaoDTO.NivelDeDificuldade);
@@ -174,7 +174,7 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
 
         public void Alterar(QuestaoDTO questaoDTO, int idUsuarioLogado)
         {
-            var questao = _repositorioQuestao.ObterPorId(questaoDTO.Id);
+            var questao = ObterPorId(questaoDTO.Id);
             var idioma = _servicoIdioma.ObterPorId(questaoDTO.Idioma.Id);
             var categorias = _servicoQuestaoCategoria.ObterPelosIds(questaoDTO.Categorias).ToList();
             var indicadores = _servicoCompetencia.ObterPelosIdsDosIndicadores(questaoDTO.Indicadores).SelectMany(x => x.Indicadores).Where(x => questaoDTO.Indicadores.Contains(x.Id)).ToList();
@@ -374,7 +374,7 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
             var diretorio = _servicoImagem.ObterCaminhoFisicoDaImagem(path);
             if (!Directory.Exists(diretorio)) return;
             DirectoryInfo d = new DirectoryInfo(diretorio);
-            foreach (var file in d.GetFiles().Where(x => x.Name.Contains(idioma.Sigla)))
+            foreach (var file in d.GetFiles().Where(x => Path.GetFileNameWithoutExtension(x.Name).EndsWith($"_{idioma.Sigla}")))
             {
                 File.Delete(file.FullName);
             }

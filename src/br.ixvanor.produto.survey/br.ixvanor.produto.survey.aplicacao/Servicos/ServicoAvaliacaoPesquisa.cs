@@ -34,13 +34,12 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
 
             DomainEvents.Raise(new ObrigarOuDesobrigarAvaliacao(obrigar, eventos));
 
-            var idCursoContexto = 0;
-
             var eventosCurso = dispensas.Where(x => x.AvaliacaoPesquisaResposta.Contexto.Tipo == AvaliacaoPesquisaContextoTipo.Turma
                                                 || x.AvaliacaoPesquisaResposta.Contexto.Tipo == AvaliacaoPesquisaContextoTipo.TurmaAplicacao
                                                 || x.AvaliacaoPesquisaResposta.Contexto.Tipo == AvaliacaoPesquisaContextoTipo.Curso
                                                 ).Select(a =>
             {
+                var idCursoContexto = 0;
                 if (a.AvaliacaoPesquisaResposta.Contexto.Tipo == AvaliacaoPesquisaContextoTipo.Curso)
                 {
                     idCursoContexto = _repositorioCursoAvaliacaoPesquisa.ObterPorId(a.AvaliacaoPesquisaResposta.Contexto.Id).Curso.Id;

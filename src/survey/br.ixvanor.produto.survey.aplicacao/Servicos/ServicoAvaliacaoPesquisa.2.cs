@@ -179,7 +179,7 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
 
         private void ObrigarOuDesobrigar(IEnumerable<DispensarDTO> dispensas, bool obrigar, Action<int, AvaliacaoPesquisa, AvaliacaoPesquisaResposta> acao)
         {
-            var iDispensas = dispensas.Select(a => a.AvaliacaoPesquisaResposta.Usuario).ToList().Join(dispensas, usuario => usuario.Id, dispensa => dispensa.AvaliacaoPesquisaResposta.Usuario.Id, (usuario, dispensa) => new
+            var iDispensas = dispensas.Select(a => a.AvaliacaoPesquisaResposta.Usuario).Distinct().ToList().Join(dispensas, usuario => usuario.Id, dispensa => dispensa.AvaliacaoPesquisaResposta.Usuario.Id, (usuario, dispensa) => new
             {
                 IdUsuarioLogado = dispensa.IdUsuarioLogado,
                 AvaliacaoPesquisa = dispensa.AvaliacaoPesquisa,
@@ -190,8 +190,9 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
             iDispensas
                 .Each(a => acao(a.IdUsuarioLogado, a.AvaliacaoPesquisa as AvaliacaoPesquisa, a.AvaliacaoPesquisaResposta as AvaliacaoPesquisaResposta));
 
-            foreach (DispensarDTO dispensa in dispensas)
-                dispensa.AvaliacaoPesquisaResposta.AtualizarStatusParaDispensado();
+            if (!obrigar)
+                foreach (DispensarDTO dispensa in dispensas)
+                    dispensa.AvaliacaoPesquisaResposta.AtualizarStatusParaDispensado();
 
             _unidadeDeTrabalho.Salvar();
 

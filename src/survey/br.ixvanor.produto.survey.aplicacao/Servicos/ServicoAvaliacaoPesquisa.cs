@@ -51,8 +51,9 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
                         _repositorioQuestao.Adicionar((Questao)questao);
                     }
 
-                    var quesitos = questaoDTO.Quesitos.Select(x => ObterQuesitos(x, etapa.AvaliacaoPesquisa, quesitosExistentes)).ToList();
-                    questao.MatrizInstrutor.AlterarListaDeQuesitos(quesitos); //adiciona e/ou altera a lista de quesitos da questao.
+                    var quesitos = questaoDTO.Quesitos?.Select(x => ObterQuesitos(x, etapa.AvaliacaoPesquisa, quesitosExistentes)).ToList();
+                    if (quesitos != null)
+                        questao.MatrizInstrutor.AlterarListaDeQuesitos(quesitos); //adiciona e/ou altera a lista de quesitos da questao.
                     avaliados = questaoDTO.Avaliados != null ?
                         questaoDTO.Avaliados.Select(avaliado => new { avaliado, pessoa = pessoasAvaliadas.First(x => x.Id == avaliado.Key) }).Select(a => new KeyValuePair<IPessoa, string>(a.pessoa, a.avaliado.Value)).ToList()
                         : new List<KeyValuePair<IPessoa, string>>();
