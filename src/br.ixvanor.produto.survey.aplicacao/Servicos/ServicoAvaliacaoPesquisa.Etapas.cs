@@ -86,7 +86,7 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
                     if (q.QuestaoPai == null)
                     {
                         q = (Questao)q.Clonar(etapa);
-                        _repositorioQuestao.Adicionar((Questao)q);
+                        _repositorioQuestao.Adicionar(q);
                     }
 
                     var quesitos = questaoDTO.Quesitos?.Select(x => ObterQuesitos(x, etapa.AvaliacaoPesquisa, quesitosExistentes)).ToList();

@@ -23,11 +23,11 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
         public List<UsuarioVinculadoDTO> ObterUsuariosVinculadosComPaginacao(int idAvaliacaoPesquisa, int paginaAtual, int registrosPorPagina, out int quantidadeRegistros)
         {
             var avaliacaoPesquisa = _repositorioAvaliacaoPesquisa.ObterPorId(idAvaliacaoPesquisa);
-            quantidadeRegistros = ((IAvaliacaoPesquisa)avaliacaoPesquisa).Usuarios.Count();
+            quantidadeRegistros = avaliacaoPesquisa.Usuarios.Count();
             var avaliacaoPesquisaResposta = _repositorioAvaliacaoPesquisaResposta.ObterTodosOndeLazy(_ => _.AvaliacaoPesquisa.Id == idAvaliacaoPesquisa && _.Contexto.Tipo == AvaliacaoPesquisaContextoTipo.PesquisaAvulsa);
-            return ((IAvaliacaoPesquisa)avaliacaoPesquisa).Usuarios.OrderBy(usuario => ((IPessoa)usuario).Nome).Skip((paginaAtual - 1) * registrosPorPagina).Take(registrosPorPagina).Select(usuario => new{ usuario, resposta = avaliacaoPesquisaResposta.FirstOrDefault(x => x.Usuario.Id == usuario.Id) }).Select(a => new{ Usuario = a.usuario, Resposta = a.resposta }).ToList().Select(x => new UsuarioVinculadoDTO
+            return avaliacaoPesquisa.Usuarios.OrderBy(usuario => usuario.Nome).Skip((paginaAtual - 1) * registrosPorPagina).Take(registrosPorPagina).Select(usuario => new{ usuario, resposta = avaliacaoPesquisaResposta.FirstOrDefault(x => x.Usuario.Id == usuario.Id) }).Select(a => new{ Usuario = a.usuario, Resposta = a.resposta }).ToList().Select(x => new UsuarioVinculadoDTO
             {
-                IdAvaliacaoPesquisa = idAvaliacaoPesquisa, IdUsuario = x.Usuario.Id, Nome = ((IPessoa)x.Usuario).Nome, Cargo = x.Usuario.Posicao != null ? x.Usuario.Posicao.Cargo : null, Departamento = x.Usuario.Posicao != null ? x.Usuario.Posicao.Departamento : null, DataFinalizacao = x.Resposta != null ? x.Resposta.DataFinalizacao : null, QuestoesCorretas = x.Resposta != null ? x.Resposta.RespostasDasEtapas.SelectMany(y => y.RespostasMultiplaEscolhas).Count(m => m.EstaCerta) + x.Resposta.RespostasDasEtapas.SelectMany(y => y.RespostasMatrizOpcoes).Count(o => o.EstaCerta) : 0, QuestoesErradas = x.Resposta != null ? x.Resposta.RespostasDasEtapas.SelectMany(y => y.RespostasMultiplaEscolhas).Count(m => !m.EstaCerta) + x.Resposta.RespostasDasEtapas.SelectMany(y => y.RespostasMatrizOpcoes).Count(o => !o.EstaCerta) : 0, Status = x.Resposta != null && x.Resposta.Status != AvaliacaoPesquisaRespostaStatus.Ainiciar ? x.Resposta.DataFinalizacao.HasValue ? AvaliacaoPesquisaRespostaStatus.Concluida : AvaliacaoPesquisaRespostaStatus.EmAndamento : AvaliacaoPesquisaRespostaStatus.Ainiciar
+                IdAvaliacaoPesquisa = idAvaliacaoPesquisa, IdUsuario = x.Usuario.Id, Nome = x.Usuario.Nome, Cargo = x.Usuario.Posicao != null ? x.Usuario.Posicao.Cargo : null, Departamento = x.Usuario.Posicao != null ? x.Usuario.Posicao.Departamento : null, DataFinalizacao = x.Resposta != null ? x.Resposta.DataFinalizacao : null, QuestoesCorretas = x.Resposta != null ? x.Resposta.RespostasDasEtapas.SelectMany(y => y.RespostasMultiplaEscolhas).Count(m => m.EstaCerta) + x.Resposta.RespostasDasEtapas.SelectMany(y => y.RespostasMatrizOpcoes).Count(o => o.EstaCerta) : 0, QuestoesErradas = x.Resposta != null ? x.Resposta.RespostasDasEtapas.SelectMany(y => y.RespostasMultiplaEscolhas).Count(m => !m.EstaCerta) + x.Resposta.RespostasDasEtapas.SelectMany(y => y.RespostasMatrizOpcoes).Count(o => !o.EstaCerta) : 0, Status = x.Resposta != null && x.Resposta.Status != AvaliacaoPesquisaRespostaStatus.Ainiciar ? x.Resposta.DataFinalizacao.HasValue ? AvaliacaoPesquisaRespostaStatus.Concluida : AvaliacaoPesquisaRespostaStatus.EmAndamento : AvaliacaoPesquisaRespostaStatus.Ainiciar
             }).ToList();
         }
 
@@ -68,7 +68,7 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
             }
 
             _repositorioAvaliacaoPesquisa.Remover((AvaliacaoPesquisa)avaliacaoPesquisa);
-            _servicoAuditoria.RegistrarAuditoria(ModuloSistema.Survey, TipoConteudoAuditado.AvaliacaoPesquisa, ((IEntidadeBase)avaliacaoPesquisa).Id, AcoesAuditoria.Remover, idUsuarioLogado, avaliacaoPesquisa.Traducoes.ObterTraducaoNoIdiomaCorrente(_servicoIdioma).Titulo);
+            _servicoAuditoria.RegistrarAuditoria(ModuloSistema.Survey, TipoConteudoAuditado.AvaliacaoPesquisa, avaliacaoPesquisa.Id, AcoesAuditoria.Remover, idUsuarioLogado, avaliacaoPesquisa.Traducoes.ObterTraducaoNoIdiomaCorrente(_servicoIdioma).Titulo);
             return true;
         }
 
@@ -76,15 +76,15 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
         {
             avaliacaoPesquisa.AlterarStatus(PublicacaoStatus.Publicado);
             _unidadeDeTrabalho.Salvar();
-            _servicoAuditoria.RegistrarAuditoria(ModuloSistema.Survey, TipoConteudoAuditado.AvaliacaoPesquisa, ((IEntidadeBase)avaliacaoPesquisa).Id, AcoesAuditoria.Editar, idUsuarioLogado, "");
+            _servicoAuditoria.RegistrarAuditoria(ModuloSistema.Survey, TipoConteudoAuditado.AvaliacaoPesquisa, avaliacaoPesquisa.Id, AcoesAuditoria.Editar, idUsuarioLogado, "");
         }
 
         public void DesativarAvaliacaoPesquisa(IAvaliacaoPesquisa avaliacaoPesquisa, int idUsuarioLogado)
         {
             avaliacaoPesquisa.AlterarStatus(PublicacaoStatus.Despublicado);
             _unidadeDeTrabalho.Salvar();
-            _servicoAuditoria.RegistrarAuditoria(ModuloSistema.Survey, TipoConteudoAuditado.AvaliacaoPesquisa, ((IEntidadeBase)avaliacaoPesquisa).Id, AcoesAuditoria.Editar, idUsuarioLogado, "");
-            DomainEvents.Raise(new AvaliacaoPesquisaInativada(((IEntidadeBase)avaliacaoPesquisa).Id));
+            _servicoAuditoria.RegistrarAuditoria(ModuloSistema.Survey, TipoConteudoAuditado.AvaliacaoPesquisa, avaliacaoPesquisa.Id, AcoesAuditoria.Editar, idUsuarioLogado, "");
+            DomainEvents.Raise(new AvaliacaoPesquisaInativada(avaliacaoPesquisa.Id));
         }
 
         public void IniciarAvaliacaoPesquisa(int idAvaliacaoPesquisa, int idContexto, AvaliacaoPesquisaContextoTipo contextoTipo, int? contextoRodada, int? idMatricula, int idUsuario, int? idLiderado, bool manterStatusAIniciar = false, DateTime? dataLiberacao=null, bool persistirDados = true, bool visaoAdmin = false)

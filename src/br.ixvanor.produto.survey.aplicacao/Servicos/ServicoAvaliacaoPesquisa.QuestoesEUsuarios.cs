@@ -228,9 +228,7 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
                 RegistrosPorPagina = filtros.RegistrosPorPagina
             };
 
-            var toReturn = _repositorioUsuario.ObterUsuariosPaginado(dto, idsUsuariosNaAvaliacaoPesquisa);
-
-            return toReturn;
+            return _repositorioUsuario.ObterUsuariosPaginado(dto, idsUsuariosNaAvaliacaoPesquisa);
         }
     }
 }

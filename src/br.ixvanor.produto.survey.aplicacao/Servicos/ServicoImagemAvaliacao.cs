@@ -35,8 +35,7 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
                 var arquivosDoIdComSulfixo = _servicoImagem.ObterTodosArquivosDeUmDiretorio(pasta, searchPattern, SearchOption.TopDirectoryOnly);
                 if (arquivosDoIdComSulfixo.Any())
                 {
-                    var imagemAvaliacaoComSulfixo = string.Format("{0}/{1}", pasta, Path.GetFileName(arquivosDoIdComSulfixo.First()));
-                    return imagemAvaliacaoComSulfixo;
+                    return string.Format("{0}/{1}", pasta, Path.GetFileName(arquivosDoIdComSulfixo.First()));
                 }
 
             }
@@ -50,8 +49,7 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
                 return Configuracoes.ImagemPadraoDeAvaliacao;
             }
 
-            var imagemAvaliacao = string.Format("{0}/{1}", pasta, Path.GetFileName(arquivosDoId.First()));
-            return imagemAvaliacao;
+            return string.Format("{0}/{1}", pasta, Path.GetFileName(arquivosDoId.First()));
 
         }
 

@@ -35,7 +35,7 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
         public IEnumerable<InformacoesConteudo> Obter(int idUsuario, int[] ids, AvaliacaoPesquisaContextoTipo contextoTipo)
         {   
             var qAvaliacaoPesquisa = _repositorioAvaliacaoPesquisa.ObterTodosLazy()
-                                        .SelectMany(avaliacao => avaliacao.Etapas, (avaliacao, etapa) => new { avaliacao = avaliacao, etapa })
+                                        .SelectMany(avaliacao => avaliacao.Etapas, (avaliacao, etapa) => new { avaliacao, etapa })
                                         .Where(c => ids.Contains(c.avaliacao.Id))
                                         .Select(c => new { c.avaliacao.Id, c.avaliacao.Tipo, QtdQuestoes = c.etapa.QuantidadeDeQuestoes }).ToList()
                                         .GroupBy(a => new { a.Id, a.Tipo })
@@ -46,7 +46,7 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
                                     .Where(c => ids.Contains(c.resposta.AvaliacaoPesquisa.Id) && c.resposta.Usuario.Id == idUsuario && c.resposta.Contexto.Tipo == contextoTipo)
                                     .Select(s => new { IdContexto = s.resposta.Contexto.Id, Id = s.resposta.AvaliacaoPesquisa.Id, s.resposta.AvaliacaoPesquisa.Tipo, s.resposta.Status, s.etapa.Progresso, PublicacaoStatus = s.resposta.AvaliacaoPesquisa.Status, s.resposta.Nota }).ToList()
                                     .GroupBy(a => new { a.Id, a.IdContexto, a.Status, a.Tipo, a.PublicacaoStatus })
-                                    .Select(a => new { IdContexto = a.Key.IdContexto, IdConteudo = a.Key.Id, IdQuestao = 0, Progresso = a.Average(r => (decimal)r.Progresso), Status = a.Key.Status.ToString(), Nota = a.Select(r => r.Nota) });
+                                    .Select(a => new { IdContexto = a.Key.IdContexto, IdConteudo = a.Key.Id, IdQuestao = 0, Progresso = a.Average(r => r.Progresso), Status = a.Key.Status.ToString(), Nota = a.Select(r => r.Nota) });
             var queryFinal = qAvaliacaoPesquisa.GroupJoin(qAvaliacaoPesquisaResposta, avaliacao => avaliacao.Id, resposta => resposta.IdConteudo, (avaliacao, gAvaliacao) => new { avaliacao, gAvaliacao })
                                                .SelectMany(a => a.gAvaliacao.DefaultIfEmpty(), (a, dAvaliacao) => new InformacoesConteudo
                                                {

@@ -70,7 +70,7 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
             var categorias = _servicoQuestaoCategoria.ObterPelosIds(questaoDTO.Categorias).ToList();
             var indicadores = _servicoCompetencia.ObterPelosIdsDosIndicadores(questaoDTO.Indicadores).SelectMany(x => x.Indicadores).Where(x => questaoDTO.Indicadores.Contains(x.Id)).ToList();
             var questaoTipo = (QuestaoTipo)questaoDTO.IdTipo;
-            var habilitarRegraDeCorrecaoEDesempate = questaoDTO.IdTipo == 5 || questaoDTO.IdTipo == 1 || questaoDTO.IdTipo == 3 || questaoDTO.IdTipo == 4 || questaoDTO.IdTipo == 8;
+            var habilitarRegraDeCorrecaoEDesempate = questaoTipo == QuestaoTipo.Matriz || questaoTipo == QuestaoTipo.MultiplaEscolha || questaoTipo == QuestaoTipo.Dissertativa || questaoTipo == QuestaoTipo.DissertativaObjetiva || questaoTipo == QuestaoTipo.Upload;
             var avaliacaoPesquisa = questaoDTO.IdAvaliacaoPesquisa.HasValue ? _servicoAvaliacaoPesquisa.ObterAvaliacaoOuPesquisaPeloId(questaoDTO.IdAvaliacaoPesquisa.Value) : null;
             var avaliacaoPesquisaEtapa = avaliacaoPesquisa?.Etapas.First(x => x.Id == questaoDTO.IdEtapa);
 
@@ -197,24 +197,24 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
             questao.AlterarCategorias(categorias);
             questao.AlterarIndicadores(indicadores);
             questao.AlterarNivelDeDificuldade(questaoDTO.NivelDeDificuldade);
-            switch (questaoDTO.IdTipo)
+            switch ((QuestaoTipo)questaoDTO.IdTipo)
             {
-                case 1:
-                case 2:
+                case QuestaoTipo.MultiplaEscolha:
+                case QuestaoTipo.MultiplaEscolhaConceito:
                     AlterarMultiplaEscolha(questaoDTO, questao);
                     break;
-                case 3:
-                case 4:
+                case QuestaoTipo.Dissertativa:
+                case QuestaoTipo.DissertativaObjetiva:
                     AlterarDissertativa(questaoDTO, questao);
                     break;
-                case 8:
+                case QuestaoTipo.Upload:
                     AlterarUpload(questaoDTO, questao);
                     break;
-                case 5:
-                case 6:
+                case QuestaoTipo.Matriz:
+                case QuestaoTipo.MatrizQualitativa:
                     AlterarMatriz(questaoDTO, questao);
                     break;
-                case 7:
+                case QuestaoTipo.MatrizInstrutor:
                     AlterarMatrizInstrutor(questaoDTO, questao, idioma);
                     break;
                 default:
