@@ -65,7 +65,7 @@ namespace br.ixvanor.produto.core.dominio.Produtos.Survey.ObjetosValor
     {
         MultiplaEscolha = 1,
         QuestaoUnicaEscolha = MultiplaEscolha,
-        MultiplaEscolhaUmaRestipo = MultiplaEscolha,
+        MultiplaEscolhaUmaResposta = MultiplaEscolha,
         MultiplaEscolhaConceito = 2,
         QuestaoMultiplaEscolha = MultiplaEscolhaConceito,
         MultiplaEscolhaVariasRespostas = MultiplaEscolhaConceito,

@@ -152,15 +152,15 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
             return respostaUsuario != null ? respostaUsuario.Nota.GetValueOrDefault() : 0;
         }
 
-        private AvaliacaoPesquisaResposta ObterAvaliacaoRespostaDoLider(int IdAvaliacaoPesquisa, int IdLider, int IdLiderado, AvaliacaoPesquisaContexto contexto)
+        private AvaliacaoPesquisaResposta ObterAvaliacaoRespostaDoLider(int idAvaliacaoPesquisa, int idLider, int idLiderado, AvaliacaoPesquisaContexto contexto)
         {
-            return _repositorioAvaliacaoPesquisaResposta.ObterTodosOnde(avaliacao =>
-            avaliacao.AvaliacaoPesquisa.Id == IdAvaliacaoPesquisa &&
-            avaliacao.Usuario.Id == IdLider &&
-            avaliacao.Liderado.Id == IdLiderado &&
-            avaliacao.Contexto.Id == contexto.Id &&
-            avaliacao.Contexto.RodadaContexto == contexto.RodadaContexto &&
-            avaliacao.Contexto.IdMatricula == contexto.IdMatricula).FirstOrDefault();
+            return _repositorioAvaliacaoPesquisaResposta.ObterTodosOnde(resposta =>
+            resposta.AvaliacaoPesquisa.Id == idAvaliacaoPesquisa &&
+            resposta.Usuario.Id == idLider &&
+            resposta.Liderado.Id == idLiderado &&
+            resposta.Contexto.Id == contexto.Id &&
+            resposta.Contexto.RodadaContexto == contexto.RodadaContexto &&
+            resposta.Contexto.IdMatricula == contexto.IdMatricula).FirstOrDefault();
         }
 
         public void Desobrigar(int idAvaliacaoPesquisa, IEnumerable<DispensarDTO> dispensas)
@@ -179,7 +179,7 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
 
         private void ObrigarOuDesobrigar(IEnumerable<DispensarDTO> dispensas, bool obrigar, Action<int, AvaliacaoPesquisa, AvaliacaoPesquisaResposta> acao)
         {
-            var iDispensas = dispensas.Select(a => a.AvaliacaoPesquisaResposta.Usuario).Distinct().ToList().Join(dispensas, usuario => usuario.Id, dispensa => dispensa.AvaliacaoPesquisaResposta.Usuario.Id, (usuario, dispensa) => new
+            var dispensasPorUsuario = dispensas.Select(a => a.AvaliacaoPesquisaResposta.Usuario).Distinct().ToList().Join(dispensas, usuario => usuario.Id, dispensa => dispensa.AvaliacaoPesquisaResposta.Usuario.Id, (usuario, dispensa) => new
             {
                 IdUsuarioLogado = dispensa.IdUsuarioLogado,
                 AvaliacaoPesquisa = dispensa.AvaliacaoPesquisa,
@@ -187,7 +187,7 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
                 AvaliacaoPesquisaResposta = dispensa.AvaliacaoPesquisaResposta
             }).ToList();
 
-            iDispensas
+            dispensasPorUsuario
                 .Each(a => acao(a.IdUsuarioLogado, a.AvaliacaoPesquisa as AvaliacaoPesquisa, a.AvaliacaoPesquisaResposta as AvaliacaoPesquisaResposta));
 
             if (!obrigar)

@@ -89,14 +89,14 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
 
             var idsEtapaDaAvaliacao = avaliacaoPesquisa.Etapas.Select(etapa => etapa.Id);
 
-            var idAvaliacaoPesquisaInByte = new List<int>() { idAvaliacaoPesquisa };
+            var idsAvaliacaoPesquisa = new List<int>() { idAvaliacaoPesquisa };
             var filtroStatus = new List<AvaliacaoPesquisaRespostaStatus>()
             {
                 AvaliacaoPesquisaRespostaStatus.EmAndamento,
                 AvaliacaoPesquisaRespostaStatus.Iniciado
             };
 
-            foreach (var resposta in ObterRepostasPelosIdsDasAvaliacoesEPesquisasLazy(idAvaliacaoPesquisaInByte).Where(resposta => filtroStatus.Contains(resposta.Status)).ToList())
+            foreach (var resposta in ObterRepostasPelosIdsDasAvaliacoesEPesquisasLazy(idsAvaliacaoPesquisa).Where(resposta => filtroStatus.Contains(resposta.Status)).ToList())
             {
                 var etapasRespondidas = resposta.RespostasDasEtapas.Select(respostaEtapa => respostaEtapa.Etapa);
 
@@ -220,7 +220,7 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
 
                             ResponderQuestaoUpload(avaliacaoPesquisaResposta.Id, resposta.IdQuestao, resposta.Extensao, resposta.NomeArquivo, resposta.Upload);
                             break;
-                        case QuestaoTipo.MultiplaEscolhaUmaRestipo:
+                        case QuestaoTipo.MultiplaEscolhaUmaResposta:
                         case QuestaoTipo.MultiplaEscolhaVariasRespostas:
                             if (string.IsNullOrEmpty(resposta.Outros))
                             {

@@ -189,9 +189,9 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
             var respostas = ObterTodasAsRespostasDeUmaAvaliacaoOuPesquisa(idAvaliacaoPesquisa);
 
             List<int> idRespostasParaRegistrarAvalPesqRespostaConsolidada = new List<int>();
-            foreach (var idUsuarios in idsUsuarios)
+            foreach (var idUsuario in idsUsuarios)
             {
-                var resposta = respostas.FirstOrDefault(a => a.Contexto.Id == idUsuarios && a.Contexto.Tipo == AvaliacaoPesquisaContextoTipo.Usuario);
+                var resposta = respostas.FirstOrDefault(a => a.Contexto.Id == idUsuario && a.Contexto.Tipo == AvaliacaoPesquisaContextoTipo.Usuario);
                 _repositorioAvaliacaoPesquisaResposta.Remover((AvaliacaoPesquisaResposta)resposta);
 
                 idRespostasParaRegistrarAvalPesqRespostaConsolidada.Add(resposta.Id);
@@ -201,9 +201,9 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
 
             _unidadeDeTrabalho.Salvar();
 
-            foreach (var resposta in idRespostasParaRegistrarAvalPesqRespostaConsolidada)
+            foreach (var idResposta in idRespostasParaRegistrarAvalPesqRespostaConsolidada)
             {
-                _servicoAvalPesqRespostaConsolidada.RegistrarAvalPesqRespostaConsolidada(resposta, true);
+                _servicoAvalPesqRespostaConsolidada.RegistrarAvalPesqRespostaConsolidada(idResposta, true);
             }
 
             DomainEvents.Raise(new UsuariosRemovidosDaAvaliacaoOuPesquisa(idAvaliacaoPesquisa, idsUsuarios));

@@ -53,15 +53,15 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
         {
             if (avaliacaoPesquisa.Tipo != AvaliacaoPesquisaTipo.Anonima)
             {
-                var avaliacoes = ObterRepostasPelosIdsDasAvaliacoesEPesquisas(idsAvaliacaoPesquisa, idUsuario).ToList();
+                var respostas = ObterRepostasPelosIdsDasAvaliacoesEPesquisas(idsAvaliacaoPesquisa, idUsuario).ToList();
 
-                if (avaliacoes.Count > 0)
+                if (respostas.Count > 0)
                 {
-                    var idAvaliacao = avaliacoes.FirstOrDefault(a => a.Contexto.Tipo == contextoTipo && a.Contexto.Id == idContexto && a.Usuario.Id == idUsuario)?.Id;
+                    var idResposta = respostas.FirstOrDefault(a => a.Contexto.Tipo == contextoTipo && a.Contexto.Id == idContexto && a.Usuario.Id == idUsuario)?.Id;
 
-                    if (idAvaliacao.HasValue)
+                    if (idResposta.HasValue)
                     {
-                        _servicoAvalPesqRespostaConsolidada.RegistrarAvalPesqRespostaConsolidada(idAvaliacao.Value, persistirDados);
+                        _servicoAvalPesqRespostaConsolidada.RegistrarAvalPesqRespostaConsolidada(idResposta.Value, persistirDados);
                         return;
                     }
                 }
@@ -74,10 +74,10 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
                 var resposta = respostas.FirstOrDefault(item => item.Contexto.Tipo == contextoTipo && item.Contexto.Id == idContexto && item.CampoVerificador == campoVerificador);
                 if (resposta != null)
                 {
-                    var idAvaliacao = respostas.FirstOrDefault(item => item.Contexto.Tipo == contextoTipo && item.Contexto.Id == idContexto && item.CampoVerificador == campoVerificador)?.Id;
-                    if (idAvaliacao.HasValue)
+                    var idResposta = respostas.FirstOrDefault(item => item.Contexto.Tipo == contextoTipo && item.Contexto.Id == idContexto && item.CampoVerificador == campoVerificador)?.Id;
+                    if (idResposta.HasValue)
                     {
-                        _servicoAvalPesqRespostaConsolidada.RegistrarAvalPesqRespostaConsolidada(idAvaliacao.Value, persistirDados);
+                        _servicoAvalPesqRespostaConsolidada.RegistrarAvalPesqRespostaConsolidada(idResposta.Value, persistirDados);
                     }
                 }
             }

@@ -67,7 +67,7 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
 		{
 			if (string.IsNullOrWhiteSpace(nome)) return _repositorioAvaliacaoPesquisaCategoria.ObterTodosLazy();
 
-			return _repositorioAvaliacaoPesquisaCategoria.ObterTodosOndeLazy(@_ => @_.Traducoes.Any(t => t.Nome.ToLower().Contains(nome.ToLower())));
+			return _repositorioAvaliacaoPesquisaCategoria.ObterTodosOndeLazy(x => x.Traducoes.Any(t => t.Nome.ToLower().Contains(nome.ToLower())));
 		}
 
 		public void ExcluirAvaliacaoPesquisaCategoria(int id, int IdUsuarioLogado)

@@ -15,11 +15,11 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
         private readonly IRepositorioAvaliacaoPesquisaResposta _repositorioAvaliacaoPesquisaResposta;
         private readonly IServicoCursoAvaliacaoPesquisa _servicoCursoAvaliacaoPesquisa;
         private readonly IServicoAvaliacaoPesquisa _servicoAvaliacaoPesquisa;
-        public ServicoAvaliacaoPesquisaResposta(IRepositorioAvaliacaoPesquisaResposta repositorioAvaliacaoPesquisaRespostas, IServicoCursoAvaliacaoPesquisa servicoCursoAvaliacaoPesquisa, IServicoAvaliacaoPesquisa servicoAvalicaoPesquisa)
+        public ServicoAvaliacaoPesquisaResposta(IRepositorioAvaliacaoPesquisaResposta repositorioAvaliacaoPesquisaRespostas, IServicoCursoAvaliacaoPesquisa servicoCursoAvaliacaoPesquisa, IServicoAvaliacaoPesquisa servicoAvaliacaoPesquisa)
         {
             _repositorioAvaliacaoPesquisaResposta = repositorioAvaliacaoPesquisaRespostas;
             _servicoCursoAvaliacaoPesquisa = servicoCursoAvaliacaoPesquisa;
-            _servicoAvaliacaoPesquisa = servicoAvalicaoPesquisa;
+            _servicoAvaliacaoPesquisa = servicoAvaliacaoPesquisa;
         }
 
         public IQueryable<IAvaliacaoPesquisaResposta> ObterRespostasDasAvaliacoesPosCurso(int rodadaContexto, int idCurso, int idUsuario)

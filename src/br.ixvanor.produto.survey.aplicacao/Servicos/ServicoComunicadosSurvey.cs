@@ -41,9 +41,9 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
                 var avaliacaoPesquisa = _repositorioAvaliacaoPesquisa.ObterPorId(idAvaliacaoPesquisa);
                 string path = (avaliacaoPesquisa.Tipo == AvaliacaoPesquisaTipo.Anonima)?"PesquisaAnonima": "AvaliacaoPesquisa/RealizarAvaliacao";
                 
-                foreach (var _idUsuario in idsUsuarios)
+                foreach (var idUsuario in idsUsuarios)
                 {
-                    var usuario = _repositorioUsuario.ObterPorId(_idUsuario);
+                    var usuario = _repositorioUsuario.ObterPorId(idUsuario);
                     var tema = _servicoTemaLayout.ObterNomeDoTema(usuario.IdTemaLayout);
 
                     if (!String.IsNullOrEmpty(usuario.Email))

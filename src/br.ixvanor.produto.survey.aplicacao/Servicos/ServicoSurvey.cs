@@ -26,7 +26,7 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
     public class ServicoSurvey : IServicoSurvey, IServicoProduto
     {
         #region | Atributos
-        private readonly IServicoAvaliacaoPesquisaResposta _servicoAvaliacaoPesquisaRespota;
+        private readonly IServicoAvaliacaoPesquisaResposta _servicoAvaliacaoPesquisaResposta;
         private readonly IServicoAvaliacaoPesquisa _servicoAvaliacaoPesquisa;
         private readonly IServicoAvaliacaoPesquisaCategoria _servicoAvaliacaoPesquisaCategoria;
         private readonly IServicoProgressoAvaliacao _servicoProgressoAvaliacao;
@@ -54,7 +54,7 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
                               IServicoUsuario servicoUsuario,
                               IServicoAluno servicoAluno)
         {
-            this._servicoAvaliacaoPesquisaRespota = servicoAvaliacaoPesquisaResposta;
+            this._servicoAvaliacaoPesquisaResposta = servicoAvaliacaoPesquisaResposta;
             this._servicoAvaliacaoPesquisa = servicoAvaliacaoPesquisa;
             this._servicoAvaliacaoPesquisaCategoria = servicoAvaliacaoPesquisaCategoria;
             this._servicoProgressoAvaliacao = servicoProgressoAvaliacao;
@@ -198,14 +198,14 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
             var palavraChaveNula = string.IsNullOrEmpty(palavraChave);
             var categoriasNula = !idsCategorias.Any();
 
-            var query = this._repositorioAvaliacaoPesquisa.ObterTodosOndeLazy(@_ => @_.Status == PublicacaoStatus.Publicado &&
-                @_.Etapas.Any() &&
-                @_.Etapas.All(q=> q.Questoes.Any()) &&
-                (palavraChaveNula || @_.Traducoes.Any(x => x.Titulo.InsensitiveLike(palavraChave)) ||
-                    @_.Traducoes.Any(x => x.Instrucoes.InsensitiveLike(palavraChave)) ||
-                    @_.Etapas.Any(x => x.Questoes.Any(q => q.Questao.Traducoes.Any(y => y.Questao.InsensitiveLike(palavraChave)))))
-                    && (categoriasNula || @_.Categorias.Any(y => idsCategorias.Contains(y.Id)))
-                    && (!tipos.Any() || tipos.Contains(@_.Tipo)))
+            var query = this._repositorioAvaliacaoPesquisa.ObterTodosOndeLazy(avaliacao => avaliacao.Status == PublicacaoStatus.Publicado &&
+                avaliacao.Etapas.Any() &&
+                avaliacao.Etapas.All(q=> q.Questoes.Any()) &&
+                (palavraChaveNula || avaliacao.Traducoes.Any(x => x.Titulo.InsensitiveLike(palavraChave)) ||
+                    avaliacao.Traducoes.Any(x => x.Instrucoes.InsensitiveLike(palavraChave)) ||
+                    avaliacao.Etapas.Any(x => x.Questoes.Any(q => q.Questao.Traducoes.Any(y => y.Questao.InsensitiveLike(palavraChave)))))
+                    && (categoriasNula || avaliacao.Categorias.Any(y => idsCategorias.Contains(y.Id)))
+                    && (!tipos.Any() || tipos.Contains(avaliacao.Tipo)))
                 .OrderByDescending(x => x.Id);
 
             totalDeRegistros = query.Count();
@@ -274,7 +274,7 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
 
         public IQueryable<IAvaliacaoPesquisaResposta> ObterRespostasDasAvaliacoesPosCurso(int rodadaContexto, int idCurso, int idUsuario)
         {
-            return this._servicoAvaliacaoPesquisaRespota.ObterRespostasDasAvaliacoesPosCurso(rodadaContexto, idCurso, idUsuario); 
+            return this._servicoAvaliacaoPesquisaResposta.ObterRespostasDasAvaliacoesPosCurso(rodadaContexto, idCurso, idUsuario); 
         }
 
         public void DispensarAlunoDaAvaliacaoOnline(int idAvaliacao, int idContexto, int idCurso, int idAluno, int idUsuarioLogado, bool visaoAdmin = false,

@@ -28,14 +28,14 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
         {
             var aluno = _repositorioAluno.ObterPorIdPessoa(resposta.Usuario.Id);
             
-            var aulas = _repositorioCursoAvaliacaoPesquisa.ObterTodosLazy().Where(x => x.Id == resposta.Contexto.Id).Select(x => x.Curso);
-            var turmas = aulas.SelectMany(x => x.Aulas, (aula, turma) => new
+            var cursos = _repositorioCursoAvaliacaoPesquisa.ObterTodosLazy().Where(x => x.Id == resposta.Contexto.Id).Select(x => x.Curso);
+            var aulas = cursos.SelectMany(x => x.Aulas, (curso, aula) => new
             {
-               aula,
-               turma
+               curso,
+               aula
             });
 
-            var turmasAluno = turmas.SelectMany(x => x.turma.Turmas.Where(y => y.AlunosAprovados.Contains(aluno)));
+            var turmasAluno = aulas.SelectMany(x => x.aula.Turmas.Where(y => y.AlunosAprovados.Contains(aluno)));
 
             foreach (var turmaAlvo in turmasAluno.ToList())
             {
@@ -52,14 +52,14 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
         public void RegistrarRespostaAnonimaParaTurmasDoCurso(IAvaliacaoPesquisaResposta resposta,
             List<int> idsTurmas)
         {
-            var aulas = _repositorioCursoAvaliacaoPesquisa.ObterTodosLazy().Where(x => x.Id == resposta.Contexto.Id).Select(x => x.Curso);
-            var turmas = aulas.SelectMany(x => x.Aulas, (aula, turma) => new
+            var cursos = _repositorioCursoAvaliacaoPesquisa.ObterTodosLazy().Where(x => x.Id == resposta.Contexto.Id).Select(x => x.Curso);
+            var aulas = cursos.SelectMany(x => x.Aulas, (curso, aula) => new
             {
-                aula,
-                turma
+                curso,
+                aula
             });
 
-            var turmasAluno = turmas.SelectMany(x => x.turma.Turmas.Where(y => idsTurmas.Contains(y.Id)));
+            var turmasAluno = aulas.SelectMany(x => x.aula.Turmas.Where(y => idsTurmas.Contains(y.Id)));
 
             foreach (var turmaAlvo in turmasAluno.ToList())
             {
