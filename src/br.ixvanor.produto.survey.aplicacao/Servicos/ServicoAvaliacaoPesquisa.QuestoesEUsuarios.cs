@@ -55,7 +55,7 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
                     if (quesitos != null)
                         questao.MatrizInstrutor.AlterarListaDeQuesitos(quesitos); //adiciona e/ou altera a lista de quesitos da questao.
                     avaliados = questaoDTO.Avaliados != null ?
-                        questaoDTO.Avaliados.Select(avaliado => new { avaliado, pessoa = pessoasAvaliadas.First(x => x.Id == avaliado.Key) }).Select(a => new KeyValuePair<IPessoa, string>(a.pessoa, a.avaliado.Value)).ToList()
+                        questaoDTO.Avaliados.Select(avaliado => new KeyValuePair<IPessoa, string>(pessoasAvaliadas.First(x => x.Id == avaliado.Key), avaliado.Value)).ToList()
                         : new List<KeyValuePair<IPessoa, string>>();
                 }
 
