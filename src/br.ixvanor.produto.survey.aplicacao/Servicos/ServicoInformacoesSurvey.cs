@@ -47,16 +47,16 @@ namespace br.ixvanor.produto.survey.aplicacao.Servicos
                                     .Select(s => new { IdContexto = s.resposta.Contexto.Id, Id = s.resposta.AvaliacaoPesquisa.Id, s.resposta.AvaliacaoPesquisa.Tipo, s.resposta.Status, s.etapa.Progresso, PublicacaoStatus = s.resposta.AvaliacaoPesquisa.Status, s.resposta.Nota }).ToList()
                                     .GroupBy(a => new { a.Id, a.IdContexto, a.Status, a.Tipo, a.PublicacaoStatus })
                                     .Select(a => new { IdContexto = a.Key.IdContexto, IdConteudo = a.Key.Id, IdQuestao = 0, Progresso = a.Average(r => r.Progresso), Status = a.Key.Status.ToString(), Nota = a.Select(r => r.Nota) });
-            var queryFinal = qAvaliacaoPesquisa.GroupJoin(qAvaliacaoPesquisaResposta, avaliacao => avaliacao.Id, resposta => resposta.IdConteudo, (avaliacao, gAvaliacao) => new { avaliacao, gAvaliacao })
-                                               .SelectMany(a => a.gAvaliacao.DefaultIfEmpty(), (a, dAvaliacao) => new InformacoesConteudo
+            var queryFinal = qAvaliacaoPesquisa.GroupJoin(qAvaliacaoPesquisaResposta, avaliacao => avaliacao.Id, resposta => resposta.IdConteudo, (avaliacao, respostas) => new { avaliacao, respostas })
+                                               .SelectMany(a => a.respostas.DefaultIfEmpty(), (a, resposta) => new InformacoesConteudo
                                                {
                                                    IdConteudo = a.avaliacao.Id,
-                                                   IdContexto = dAvaliacao?.IdContexto,
+                                                   IdContexto = resposta?.IdContexto,
                                                    QtdQuestoes = a.avaliacao.QtdQuestoes,
                                                    Tipo = a.avaliacao.Tipo == AvaliacaoPesquisaTipo.Avaliacao ? TipoInformacaoConteudo.AvaliacaoDesempenho : TipoInformacaoConteudo.AvaliacaoPerformance,
-                                                   Progresso = dAvaliacao?.Progresso ?? 0m,
-                                                   Status = dAvaliacao?.Status ?? "AIniciar",
-                                                   MediaNotas = dAvaliacao?.Nota.Average()
+                                                   Progresso = resposta?.Progresso ?? 0m,
+                                                   Status = resposta?.Status ?? "AIniciar",
+                                                   MediaNotas = resposta?.Nota.Average()
 
                                                });
 
